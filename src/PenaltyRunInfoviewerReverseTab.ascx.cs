@@ -1,0 +1,60 @@
+using System;
+using System.Web;
+using System.Web.Security;
+using System.Web.UI;
+using System.Web.UI.WebControls.WebParts;
+using System.Web.UI.HtmlControls;
+using Welririx.UI.Web;
+using Welririx.UI.Web.Controls;
+using Welririx.Core;
+
+namespace Welririx.Billing
+{
+	#region PenaltyRunInfoviewerReverseTab page
+
+	/// <summary>
+	/// Reversals tab of the penalty run viewer, listing reversed penalties.
+	/// </summary>
+	public class PenaltyRunInfoviewerReverseTab : System.Web.UI.UserControl
+	{
+        /// <summary>
+        /// Field names must match control IDs in the .ascx markup or they remain null.
+        /// </summary>
+        protected GridColumn gcReverseBy;
+        protected GridColumn gcPenalty;
+        protected Button button1;
+        protected Grid grdReversedPenalty;
+        protected GroupArea GroupArea1;
+        #region Event Handlers
+        private void Page_Load(object sender, EventArgs e)
+		{
+		}
+		#endregion
+
+		#region OnInit Override
+		/// <summary>
+		/// Designer wiring runs before base.OnInit so Page_Load is hooked before Init finishes.
+		/// </summary>
+		protected override void OnInit(EventArgs e)
+		{
+			//
+			// CODEGEN: This call is required by the ASP.NET Web Form Designer.
+			//
+			InitializeComponent();
+			base.OnInit(e);
+		}
+		
+		/// <summary>
+		///		Required method for Designer support - do not modify
+		///		the contents of this method with the code editor.
+		/// </summary>
+		private void InitializeComponent()
+		{    
+            this.Load += new System.EventHandler(this.Page_Load);
+		}
+
+		#endregion
+	}
+	#endregion PenaltyRunInfoviewerReverseTab page
+
+}
