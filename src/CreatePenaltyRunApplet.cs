@@ -445,6 +445,14 @@ namespace Welririx.Billing
       return l_Result;
     }
 
+    /// <summary>
+    /// Invoked from the Cancel button, which RefreshProgressStatistics enables while a run is in progress.
+    /// </summary>
+    public Welririx.Core.Result OnClickCancel()
+    {
+      return HaltPenalty();
+    }
+
     public Welririx.Core.Result OnClickRoutePopup()
 
     {
@@ -1050,11 +1058,11 @@ namespace Welririx.Billing
 
       l_Result += penalty.GetTotalTimeElapsed(ref l_Completion, ref totalMin);
 
-      // Splits the total elapsed minutes into whole hours and leftover minutes, rounding the
-      // minutes up. For example, 125.3 minutes shows as 2 Hours and 6 Minutes, and 59.2 minutes
-      // shows as 0 Hours and 60 Minutes because the remainder is rounded up on its own.
-      m_dHours = Math.Floor(totalMin/60);
-      m_dMinutes = Math.Ceiling(totalMin % 60);
+      // Rounds the total elapsed minutes up, then splits them into whole hours and leftover
+      // minutes. For example, 125.3 minutes shows as 2 Hours and 6 Minutes, and 59.2 minutes
+      // shows as 1 Hours and 0 Minutes.
+      m_dHours = Math.Floor(Math.Ceiling(totalMin)/60);
+      m_dMinutes = Math.Ceiling(totalMin) % 60;
 
       SaveStateValue(m_ELAPSEDTIME_State, m_dHours + " Hours and " + m_dMinutes + " Minutes");
       // The completion time is formatted on a 12-hour clock with AM/PM. If no completion time has

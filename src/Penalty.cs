@@ -614,15 +614,15 @@ namespace Welririx.Billing
 			p_Adjustment.Amount = -amount;
 			p_Adjustment.Bill.BillKey = m_WaiveLines[0].BillKey;
 			p_Adjustment.Account.AccountKey = m_WaiveLines[0].AccountKey;
+			StartDateTime = StopDateTime = DateTime.Now;
+			TotalAmount = -amount;
+			NumberOfAccounts = TotalNumberOfAccounts = m_WaiveLines.Select(l => l.AccountKey).Distinct().Count();
+			PenaltyKey = 1;
 			if (!p_Approved && p_Adjustment.NeedsApproval)
 			{
 				p_ToSubmit = true;
 				return Result.Success;
 			}
-			StartDateTime = StopDateTime = DateTime.Now;
-			TotalAmount = -amount;
-			NumberOfAccounts = TotalNumberOfAccounts = m_WaiveLines.Select(l => l.AccountKey).Distinct().Count();
-			PenaltyKey = 1;
 			Result res = Add();
 			p_Adjustment.Penalty.PenaltyKey = PenaltyKey;
 			res += p_Adjustment.Add();

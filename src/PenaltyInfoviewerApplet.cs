@@ -707,6 +707,14 @@ namespace Welririx.Billing
         }
 
         /// <summary>
+        /// Invoked from the Schedule button, which the Status tab enables: schedules the run again.
+        /// </summary>
+        public Result OnClickSchedule()
+        {
+            return CreateSchedulePenaltyRun(Penalty);
+        }
+
+        /// <summary>
         /// This method is to call Reverse button.
         /// </summary>
         public Result OnClickReverseButton()
@@ -1247,15 +1255,16 @@ namespace Welririx.Billing
                         res += CalculateElapsedTime(penalty);
                         if (res.IsSuccess)
                         {
-                            // Refresh picks one of three outcomes. An idle or stopped task that is
-                            // not Running redraws the whole Status tab. An errored task that is
+                            // Refresh picks one of three outcomes. An idle, completed or stopped task
+                            // that is not Running redraws the whole Status tab. An errored task that is
                             // not Running disables Cancel and reports an error. Anything else,
                             // including Running, enables Cancel and updates the live counters.
                             if ((penalty.Schedule.LastInvocationStatus == BatchTaskLastInvocationStatus.Halting ||
                                  penalty.Schedule.LastInvocationStatus == BatchTaskLastInvocationStatus.Stopping ||
                                  penalty.Schedule.LastInvocationStatus == BatchTaskLastInvocationStatus.None ||
                                  penalty.Schedule.LastInvocationStatus == BatchTaskLastInvocationStatus.Stopped ||
-                                 penalty.Schedule.LastInvocationStatus == BatchTaskLastInvocationStatus.Halted)
+                                 penalty.Schedule.LastInvocationStatus == BatchTaskLastInvocationStatus.Halted ||
+                                 penalty.Schedule.LastInvocationStatus == BatchTaskLastInvocationStatus.Completed)
                                 && penalty.Schedule.TaskStatus != BatchTaskStatus.Running)
                             {
                                 res += RenderStatusTab();
@@ -1437,6 +1446,7 @@ namespace Welririx.Billing
             if (res.IsSuccess)
             {
                 res += RenderEachSection();
+                res += DisableNavigationButton(ScheduleButtonControl, false);
             }
 
             return res;
@@ -1580,13 +1590,14 @@ namespace Welririx.Billing
                     // display start time
                     string lblId = "lblActivityType";
                     string tmpId = "tmpActivityType";
-                    // The Started/Completed lines and the running total appear only for a finished
-                    // or idle invocation, or when ScheduleKey is 1. The inner check then excludes
+                    // The Started/Completed lines and the running total appear only for a finished,
+                    // completed or idle invocation, or when ScheduleKey is 1. The inner check then excludes
                     // a task that is still Running.
                     if (penaltyRun.Schedule.LastInvocationStatus == BatchTaskLastInvocationStatus.None ||
                         penaltyRun.Schedule.LastInvocationStatus == BatchTaskLastInvocationStatus.Stopped
                         || penaltyRun.Schedule.LastInvocationStatus == BatchTaskLastInvocationStatus.Halted
                         || penaltyRun.Schedule.LastInvocationStatus == BatchTaskLastInvocationStatus.Error
+                        || penaltyRun.Schedule.LastInvocationStatus == BatchTaskLastInvocationStatus.Completed
                         || penaltyRun.Schedule.ScheduleKey == 1)
                     {
                         if (penaltyRun.Schedule.TaskStatus != BatchTaskStatus.Running)
@@ -1896,11 +1907,11 @@ namespace Welririx.Billing
             if (res.IsSuccess)
             {
                 // extract the elapsed time from the total time elapsed
-                var elapsedHours = Math.Floor(duration/60);
-                // The duration from GetTotalTimeElapsed is treated as minutes. Whole hours are
-                // floored and the remaining minutes rounded up. Example: 135.2 gives "2 Hours and
-                // 16 Minutes".
-                var elapsedMinutes = Math.Ceiling(duration%60);
+                var elapsedHours = Math.Floor(Math.Ceiling(duration)/60);
+                // The duration from GetTotalTimeElapsed is treated as minutes. It is rounded up,
+                // then split into whole hours and minutes. Example: 135.2 gives "2 Hours and 16
+                // Minutes", 59.2 gives "1 Hours and 0 Minutes".
+                var elapsedMinutes = Math.Ceiling(duration)%60;
 
                 var totalTimeElapsed = elapsedHours + " Hours and " + elapsedMinutes + " Minutes";
                 this.SaveStateValue(ElapsedTime, totalTimeElapsed);
@@ -1931,15 +1942,14 @@ namespace Welririx.Billing
             else
             {
                 string status = NullDefault.StringDefault;
-                // Initialized is already caught here, so the "Intializing..." branch below never
-                // runs for it. The status text is blank for any other non-running state.
+                // The status text is blank for any other non-running state.
                 if (Penalty.Schedule.TaskStatus == BatchTaskStatus.NotScheduled
                     || Penalty.Schedule.TaskStatus == BatchTaskStatus.Scheduled
                     || Penalty.Schedule.TaskStatus == BatchTaskStatus.Initialized)
                 {
                     status = " ...Scheduled.";
                 }
-                else if (Penalty.Schedule.TaskStatus == BatchTaskStatus.Initialized)
+                else if (Penalty.Schedule.TaskStatus == BatchTaskStatus.Initializing)
                 {
                     status = "Intializing...";
                 }
@@ -2007,12 +2017,11 @@ namespace Welririx.Billing
             var timeLeftString = string.Empty;
 
             // Elapsed time is measured from the run's StartDateTime to the web server's clock.
-            // Only the Hours and Minutes components are read, so whole days drop out of both the
-            // elapsed text and the time-left estimate.
+            // Whole hours are counted from the total, so days are included.
             var elapsed = DateTime.Now - Penalty.StartDateTime;
             if (Penalty.TotalNumberOfAccounts > 0)
             {
-                var timeElapsedHr = elapsed.Hours;
+                var timeElapsedHr = Math.Floor(elapsed.TotalHours);
                 var timeElapsedMin = elapsed.Minutes;
                 elapsedTimeString = timeElapsedHr + " Hours and " + timeElapsedMin + " Minutes";
 
@@ -2024,11 +2033,12 @@ namespace Welririx.Billing
                 var accountsLeftToProcess = totalAccounts - processedAccounts;
                 // Projected time left scales elapsed time by the ratio of unprocessed to processed
                 // accounts, where exceptions count as processed. Example: 30 minutes elapsed with
-                // 300 of 1,200 accounts handled gives 30 × (900 / 300) = 90 minutes. Hours and
-                // minutes are each scaled and floored separately. They are never carried over, so
-                // 1 hour 30 minutes scaled by 1.5 shows "1 Hours and 45 Minutes".
-                var timeLeftHr = Math.Floor((elapsed.Hours * (accountsLeftToProcess/processedAccounts)));
-                var timeLeftMin = Math.Floor((elapsed.Minutes*(accountsLeftToProcess/processedAccounts)));
+                // 300 of 1,200 accounts handled gives 30 × (900 / 300) = 90 minutes. The total
+                // minutes are scaled, then split, so 1 hour 30 minutes scaled by 1.5 shows
+                // "2 Hours and 15 Minutes".
+                var timeLeftTotalMin = (decimal)elapsed.TotalMinutes*(accountsLeftToProcess/processedAccounts);
+                var timeLeftHr = Math.Floor(timeLeftTotalMin/60);
+                var timeLeftMin = Math.Floor(timeLeftTotalMin%60);
                 timeLeftString = timeLeftHr + " Hours and " + timeLeftMin + " Minutes";
             }
 
@@ -2173,9 +2183,7 @@ namespace Welririx.Billing
             }
             else
             {
-                // The Comments tab fills the "tabExceptions" pane, the same pane name the
-                // Exception tab uses.
-                res += FillTab(TabPaneControl, "tabExceptions", PagePath + "/" + InfoviewerCommentTabPage);
+                res += FillTab(TabPaneControl, "tabComments", PagePath + "/" + InfoviewerCommentTabPage);
             }
 
             if (res.IsSuccess)
@@ -2201,7 +2209,7 @@ namespace Welririx.Billing
             }
             else
             {
-                res += FillTab(TabPaneControl, "tabReverse", PagePath + "/" + ReverseTabPage);
+                res += FillTab(TabPaneControl, "tabReversed", PagePath + "/" + ReverseTabPage);
             }
             if (res.IsSuccess)
             {

@@ -114,11 +114,11 @@ namespace Welririx.Billing
 		public Result InitView(ArrayList p_lineItems, PenaltyRunType p_penaltyRunType, DateTime p_runDate)
 		{
 			Result res = Result.Success;
-			// One key is stored as a single item in LineItem mode, more than one as the whole list
-			// in LineItems mode; an empty list fails and no window opens.
+			// One key is stored as its line item in LineItem mode, more than one as the whole list
+			// of keys in LineItems mode; an empty list fails and no window opens.
 			if (p_lineItems.Count == _ONE)
 			{
-				SaveStateValue(_SVKEY, p_lineItems[0]);
+				SaveStateValue(_SVKEY, new LineItem { LineItemKey = Converter.CastToLong(p_lineItems[0]) });
 				SaveStateValue(_SVWaiveMode, WaiveMode.LineItem);
 			}
 			else if (p_lineItems.Count > _ONE)

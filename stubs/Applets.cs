@@ -383,7 +383,21 @@ namespace Welririx.UI.Web
 			int i = Stack.IndexOf(p_Applet);
 			if (i < 0) return null;
 			Stack.RemoveRange(i, Stack.Count - i);
+			// Its messages still show: on its caller, or on the start page.
+			(Top == null ? Orphans : Top.Messages).AddRange(p_Applet.Messages);
+			p_Applet.Messages.Clear();
 			return Top;
+		}
+		/// <summary>Messages of closed applets that had no caller.</summary>
+		public static List<PendingMessage> Orphans
+		{
+			get
+			{
+				HttpSessionStateWrapper s = new HttpSessionStateWrapper(HttpContext.Current.Session);
+				List<PendingMessage> list = s[c_Key + ".Messages"] as List<PendingMessage>;
+				if (list == null) s[c_Key + ".Messages"] = list = new List<PendingMessage>();
+				return list;
+			}
 		}
 	}
 }

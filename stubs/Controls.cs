@@ -353,7 +353,9 @@ namespace Welririx.UI.Web.Controls
 		public void LoadView(string p_Url)
 		{
 			Controls.Clear();
-			Controls.Add(Page.LoadControl(p_Url));
+			Control view = Page.LoadControl(p_Url);
+			view.ID = ID + "_view";
+			Controls.Add(view);
 		}
 	}
 
@@ -376,7 +378,9 @@ namespace Welririx.UI.Web.Controls
 		public void Fill(TabPage p_Tab, string p_Url)
 		{
 			foreach (TabPage t in Tabs) t.Controls.Clear();
-			p_Tab.Controls.Add(Page.LoadControl(p_Url));
+			Control view = Page.LoadControl(p_Url);
+			view.ID = p_Tab.ID + "_view";
+			p_Tab.Controls.Add(view);
 		}
 		protected override void Render(HtmlTextWriter w)
 		{

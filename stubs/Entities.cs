@@ -126,7 +126,12 @@ namespace Welririx.Billing
 		/// <summary>Whether an adjustment with this code must be approved before it posts.</summary>
 		public bool NeedsApproval
 		{
-			get { return Converter.CastToInt(Db.Scalar("SELECT NeedsApproval FROM LineItemSetup WHERE LineItemSetupKey = @p0 OR (@p0 <= 1 AND Code = @p1)", LineItemSetupKey, Code)) == 1; }
+			get { return Converter.CastToInt(Db.Scalar("SELECT NeedsApproval FROM LineItemSetup WHERE LineItemSetupKey = @p0", Key)) == 1; }
+		}
+		/// <summary>The key of the code when one is typed, else the key held.</summary>
+		public int Key
+		{
+			get { object k = Code.Trim().Length > 0 ? Db.Scalar("SELECT LineItemSetupKey FROM LineItemSetup WHERE Code = @p0", Code.Trim()) : null; return k == null ? LineItemSetupKey : Converter.CastToInt(k); }
 		}
 		public static LineItemSetup Load(int p_Key)
 		{
@@ -304,6 +309,7 @@ namespace Welririx.Billing
 
 		public Result Add()
 		{
+			AdjustmentTypeSetup.LineItemSetupKey = ((LineItemSetup)AdjustmentTypeSetup).Key;
 			long line = LineItem.Add(Bill.BillKey, AdjustmentTypeSetup.LineItemSetupKey, "A", "Adjustment " + AdjustmentTypeSetup.Code, Amount);
 			AdjustmentKey = Db.Insert("INSERT INTO Adjustment (AccountKey, BillKey, LineItemKey, LineItemSetupKey, LogTypeCode, Amount, PenaltyKey, Status, AdjustedBy, AdjustmentDateTime, AddedDateTime) VALUES (@p0,@p1,@p2,@p3,@p4,@p5,@p6,@p7,@p8,@p9,@p10)",
 				Account.AccountKey, Bill.BillKey, line, AdjustmentTypeSetup.LineItemSetupKey, Reason.LogType.Code, Amount, Penalty.PenaltyKey, Status, AdjustedBy.EmployeeID, AdjustmentDateTime, AddedDateTime);

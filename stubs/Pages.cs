@@ -21,6 +21,7 @@ namespace Welririx.UI.Web.Controls
 	{
 		private int m_Version;
 		private bool m_Navigated;
+		private readonly LiteralControl m_MessageArea = new LiteralControl();
 
 		public VisualApplet Applet { get; private set; }
 
@@ -49,6 +50,8 @@ namespace Welririx.UI.Web.Controls
 		protected override void OnInit(EventArgs e)
 		{
 			base.OnInit(e);
+			// Added at the same place on every request, so the form's view state keeps its order.
+			((Control)Form ?? this).Controls.AddAt(0, m_MessageArea);
 			foreach (string[] fill in Applet.TabFills.Select(kv => new[] { kv.Key, kv.Value[0], kv.Value[1] }).ToList())
 			{
 				TabPane pane = FindById(fill[0]) as TabPane;
@@ -106,7 +109,7 @@ namespace Welririx.UI.Web.Controls
 		public void ShowResult(Result p_Result)
 		{
 			foreach (Result.Entry e in p_Result.Entries.Where(x => x.Severity >= ResultSeverity.Warning))
-				Applet.Messages.Add(new PendingMessage { Text = e.Message, IsError = e.Severity >= ResultSeverity.ApplicationError });
+				Applet.Messages.Add(new PendingMessage { Text = e.Message + (e.Severity == ResultSeverity.ApplicationError ? " (code " + e.Code + ")" : ""), IsError = e.Severity >= ResultSeverity.ApplicationError });
 		}
 
 		/// <summary>A new view or another applet on top: keep this form for a later replay and send the browser on.</summary>
@@ -173,8 +176,7 @@ namespace Welririx.UI.Web.Controls
 				}
 			}
 			Applet.Messages.Clear();
-			Control host = (Control)Form ?? this;
-			host.Controls.AddAt(0, new LiteralControl(html.Append("</div>").ToString()));
+			m_MessageArea.Text = html.Append("</div>").ToString();
 		}
 
 		protected override void Render(HtmlTextWriter w) { if (!m_Navigated) base.Render(w); }
@@ -279,6 +281,8 @@ namespace Welririx.UI.Web
 		{
 			StringBuilder html = new StringBuilder("<!DOCTYPE html><html><head><title>Penalty module</title></head><body><h1>Penalty module</h1>");
 			if (p_Error != null) html.Append("<p class=\"error\">" + HttpUtility.HtmlEncode(p_Error) + "</p>");
+			foreach (PendingMessage m in AppletSession.Orphans) html.Append("<p class=\"" + (m.IsError ? "error" : "message") + "\">" + HttpUtility.HtmlEncode(m.Text) + "</p>");
+			AppletSession.Orphans.Clear();
 			html.Append("<p>Arguments: a run type by its letter (P penalty run, O one-off, R reversal, M projected, W waive); a date as yyyy-MM-dd; an account, bill or line item as account:KEY, bill:KEY, lineitem:KEY, several line items as lineitems:KEY,KEY.</p>");
 			Assembly project = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetName().Name == "Welririx.Billing")
 				?? Assembly.Load("Welririx.Billing");
