@@ -42,7 +42,7 @@ namespace Welririx.Billing
         private void Page_Load(object sender, EventArgs e)
 		{
             // The start date and time box begins with the current date and time, which a run now uses.
-            if (!IsPostBack && ebPenaltyRunStartDateTime.Text.Length == 0)
+            if (ebPenaltyRunStartDateTime.Text.Length == 0)
             	ebPenaltyRunStartDateTime.Text = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
         }
 		#endregion

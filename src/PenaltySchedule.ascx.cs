@@ -25,7 +25,7 @@ namespace Welririx.Billing
 		private void Page_Load(object sender, System.EventArgs e)
 		{
 			// The start date and time box begins with the current date and time, which a run now uses.
-			if (!IsPostBack && ebPenaltyStartDateTime.Text.Length == 0)
+			if (ebPenaltyStartDateTime.Text.Length == 0)
 				ebPenaltyStartDateTime.Text = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
 		}
 

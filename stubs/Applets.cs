@@ -299,7 +299,7 @@ namespace Welririx.UI.Web
 			return comp == null ? m_Key : comp.GetType().GetProperty(comp.GetType().Name + "Key").GetValue(comp, null);
 		}
 
-		/// <summary>Moves the component to the neighbouring key in its table and loads it.</summary>
+		/// <summary>Moves the component to the neighbouring key in its table and loads it; key 1 is "none".</summary>
 		private Result Step(object p_Key, bool p_Next)
 		{
 			object comp = CompList.GetByID(m_CompId);
@@ -307,7 +307,7 @@ namespace Welririx.UI.Web
 			string table = comp.GetType().Name, key = table + "Key";
 			object next = Db.Scalar(p_Next
 				? "SELECT MIN(" + key + ") FROM " + table + " WHERE " + key + " > @p0"
-				: "SELECT MAX(" + key + ") FROM " + table + " WHERE " + key + " < @p0", Converter.CastToInt(p_Key));
+				: "SELECT MAX(" + key + ") FROM " + table + " WHERE " + key + " < @p0 AND " + key + " > 1", Converter.CastToInt(p_Key));
 			if (next == null || next == DBNull.Value)
 				return new Result(this, 0, ResultSeverity.Warning, p_Next ? "This is the last record." : "This is the first record.");
 			comp.GetType().GetProperty(key).SetValue(comp, Converter.CastToInt(next), null);

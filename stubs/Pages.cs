@@ -31,6 +31,8 @@ namespace Welririx.UI.Web.Controls
 			if (Applet != null && Request.HttpMethod == "GET" && Applet.SavedForm != null)
 			{
 				// The view is shown again after a child closed: replay its last form as a postback.
+				// The base marks the request's collection as this page's, which lets the view state load.
+				base.DeterminePostBackMode();
 				NameValueCollection form = Applet.SavedForm;
 				Applet.SavedForm = null;
 				return form;
@@ -123,7 +125,7 @@ namespace Welririx.UI.Web.Controls
 				Applet.SavedForm = form;
 			}
 			m_Navigated = true;
-			Response.Redirect("applet.axd", false);
+			Response.Redirect("applet.axd?view=" + AppletSession.Stack.Count + "." + AppletSession.Top.ViewVersion, false);
 			Context.ApplicationInstance.CompleteRequest();
 		}
 
@@ -214,8 +216,9 @@ namespace Welririx.UI.Web.Controls
 			Controls.Add(new LiteralControl("<!DOCTYPE html><html><head><title>" + HttpUtility.HtmlEncode(applet.GetType().Name) + "</title></head><body>"));
 			Controls.Add(form);
 			Controls.Add(new LiteralControl("</body></html>"));
-			Control view = applet.CreateView();
-			form.Controls.Add(view ?? LoadControl(applet.ViewUrl));
+			Control view = applet.CreateView() ?? LoadControl(applet.ViewUrl);
+			view.ID = "view";
+			form.Controls.Add(view);
 			NavigationBar bar = new NavigationBar();
 			if (applet is Welririx.Search.SearchApplet)
 			{
