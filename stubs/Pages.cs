@@ -125,7 +125,7 @@ namespace Welririx.UI.Web.Controls
 				Applet.SavedForm = form;
 			}
 			m_Navigated = true;
-			Response.Redirect("applet.axd?view=" + AppletSession.Stack.Count + "." + AppletSession.Top.ViewVersion, false);
+			Response.Redirect(AppletSession.Top == null ? "applet.axd" : "applet.axd?view=" + AppletSession.Stack.Count + "." + AppletSession.Top.ViewVersion, false);
 			Context.ApplicationInstance.CompleteRequest();
 		}
 
