@@ -121,7 +121,8 @@ namespace Welririx.Core.BatchProcessing
 		/// <summary>Adds the schedule, or updates it when it has a key.</summary>
 		public Result Save()
 		{
-			if (ScheduleStatus == BatchScheduleStatus.Scheduled && TaskStatus == BatchTaskStatus.New)
+			// A new task with a start time is scheduled; the poll runs it when that time comes.
+			if (TaskStatus == BatchTaskStatus.New && TimeSchedule.StartingDate != NullDefault.DateTimeDefault)
 				TaskStatus = BatchTaskStatus.Scheduled;
 			object[] values = { ObjectKey, Task.TaskName, Task.TaskType, Task.Moniker, Server.ServerKey, TimeSchedule.StartingDate,
 				TimeSchedule.ScheduleType.ToString(), ScheduleStatus.ToString(), TaskStatus.ToString(), LastInvocationStatus.ToString() };
