@@ -62,6 +62,7 @@ namespace Welririx.Billing.Tests
 		{
 			Process.Start("kill", "-TERM " + m_Process.Id).WaitForExit();
 			m_Process.WaitForExit(10000);
+			File.Delete(TestDb.Path);
 		}
 	}
 
