@@ -348,9 +348,14 @@ namespace Welririx.Billing
 			return res;
 		}
 
+		/// <summary>
+		/// Saves the run's schedule, scheduled to run (again) at its starting date.
+		/// </summary>
 		public Result UpdatePenaltySchedule()
 		{
 			Schedule.ObjectKey = PenaltyKey;
+			Schedule.ScheduleStatus = BatchScheduleStatus.Scheduled;
+			Schedule.TaskStatus = BatchTaskStatus.Scheduled;
 			Result res = Schedule.Save();
 			res += Add();
 			return res;
@@ -448,10 +453,15 @@ namespace Welririx.Billing
 			{
 				return new Result(this, 4, ResultSeverity.ApplicationError, "No previous penalty run found to waive.");
 			}
+			// A run processed again keeps what its earlier invocation charged.
+			if (StopDateTime == NullDefault.DateTimeDefault)
+			{
+				NumberOfAccounts = NumberOfExceptions = 0;
+				TotalAmount = 0;
+			}
 			StartDateTime = DateTime.Now;
 			StopDateTime = NullDefault.DateTimeDefault;
-			TotalNumberOfAccounts = NumberOfAccounts = NumberOfExceptions = 0;
-			TotalAmount = 0;
+			TotalNumberOfAccounts = 0;
 			if (post)
 			{
 				Add();
