@@ -41,10 +41,10 @@ namespace Welririx.Billing
         #region Event Handlers
         private void Page_Load(object sender, EventArgs e)
 		{
-            // The start date and time box begins with the current date and time, which a run now uses.
-            if (ebPenaltyRunStartDateTime.Text.Length == 0)
-            	ebPenaltyRunStartDateTime.Text = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
-        }
+			// The start date and time box begins with the current date and time, which a run now uses.
+			if (ebPenaltyRunStartDateTime.Text.Length == 0)
+				ebPenaltyRunStartDateTime.Text = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+		}
 		#endregion
 
 		#region OnInit Override

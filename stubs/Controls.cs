@@ -242,21 +242,26 @@ namespace Welririx.UI.Web.Controls
 		}
 	}
 
-	/// <summary>Radio buttons; Items is "value:text;value:text".</summary>
-	public class RadioList : WebControls.WebControl, IBindable, IPostBackDataHandler, IPostBackEventHandler
+	/// <summary>A control whose value is the one chosen of its items.</summary>
+	public abstract class SelectionControl : WebControls.WebControl, IBindable, IPostBackDataHandler
 	{
-		public RadioList() : base(HtmlTextWriterTag.Span) { }
-		public string Items { get; set; }
+		protected SelectionControl() : base(HtmlTextWriterTag.Span) { }
 		public string Bind { get; set; }
-		public string Method { get; set; }
 		public string SelectedValue { get { return (string)ViewState["Value"] ?? ""; } set { ViewState["Value"] = value; } }
-		public object Value { get { return SelectedValue; } set { SelectedValue = Converter.CastToString(value); } }
+		public object Value { get { return SelectedValue; } set { SelectedValue = Html.Format(value); } }
 		public bool LoadPostData(string p_Key, System.Collections.Specialized.NameValueCollection p_Posted)
 		{
 			if (p_Posted[p_Key] != null) SelectedValue = p_Posted[p_Key];
 			return false;
 		}
 		public void RaisePostDataChangedEvent() { }
+	}
+
+	/// <summary>Radio buttons; Items is "value:text;value:text".</summary>
+	public class RadioList : SelectionControl, IPostBackEventHandler
+	{
+		public string Items { get; set; }
+		public string Method { get; set; }
 		public void RaisePostBackEvent(string p_Argument) { ((Page)Page).InvokeApplet(this, Method); }
 		protected override void RenderContents(HtmlTextWriter w)
 		{
@@ -276,20 +281,10 @@ namespace Welririx.UI.Web.Controls
 		public DropDownItem(string p_Text, string p_Value, string p_Description) { Text = p_Text; Value = p_Value; }
 	}
 
-	public class DropDownBox : WebControls.WebControl, IBindable, IPostBackDataHandler
+	public class DropDownBox : SelectionControl
 	{
-		public DropDownBox() : base(HtmlTextWriterTag.Span) { }
 		public List<DropDownItem> Items { get { List<DropDownItem> l = (List<DropDownItem>)ViewState["Items"]; if (l == null) ViewState["Items"] = l = new List<DropDownItem>(); return l; } }
 		public string LabelText { get; set; }
-		public string Bind { get; set; }
-		public string SelectedValue { get { return (string)ViewState["Value"] ?? ""; } set { ViewState["Value"] = value; } }
-		public object Value { get { return SelectedValue; } set { SelectedValue = Html.Format(value); } }
-		public bool LoadPostData(string p_Key, System.Collections.Specialized.NameValueCollection p_Posted)
-		{
-			if (p_Posted[p_Key] != null) SelectedValue = p_Posted[p_Key];
-			return false;
-		}
-		public void RaisePostDataChangedEvent() { }
 		protected override void RenderContents(HtmlTextWriter w)
 		{
 			w.Write("<label>" + Html.Enc(LabelText) + "</label> <select name=\"" + UniqueID + "\" id=\"" + ClientID + "_s\"" + (IsEnabled ? "" : " disabled=\"disabled\"") + ">");
