@@ -270,8 +270,6 @@ namespace Welririx.Core
 			return Use(c => { using (SqliteCommand cmd = Command(c, p_Sql, p_Args)) return cmd.ExecuteScalar(); });
 		}
 
-		public static bool InTransaction { get { return t_Transaction != null; } }
-
 		public static void BeginTransaction()
 		{
 			EnsureCreated();

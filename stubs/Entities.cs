@@ -10,7 +10,7 @@ using Welririx.Core.Data.Paging;
 namespace Welririx.Core.Business
 {
 	public enum UserExceptionSeverityLevel { Information, Warning, Error }
-	public enum UserExceptionProcessType { Billing, Payment }
+	public enum UserExceptionProcessType { Billing }
 }
 
 namespace Welririx.MeterManagement.Water

@@ -13,7 +13,7 @@ using Welririx.UI.Web.Controls;
 
 namespace Welririx.Core.Data
 {
-	public enum ComparisonOperator { Equal, Equals, NotEqual, Like, GreaterThan, LessThan }
+	public enum ComparisonOperator { Equal, Equals, Like }
 
 	/// <summary>One WHERE term: a bind path (a column of the search view), an operator and a value.</summary>
 	public class IDOperativeByCommonID
@@ -33,9 +33,6 @@ namespace Welririx.Core.Data
 			switch (Operator)
 			{
 				case ComparisonOperator.Like: p_Args.Add(Converter.CastToString(Value) + "%"); return column + " LIKE " + p;
-				case ComparisonOperator.NotEqual: p_Args.Add(Value); return column + " <> " + p;
-				case ComparisonOperator.GreaterThan: p_Args.Add(Value); return column + " > " + p;
-				case ComparisonOperator.LessThan: p_Args.Add(Value); return column + " < " + p;
 				default: p_Args.Add(Value); return column + " = " + p;
 			}
 		}
