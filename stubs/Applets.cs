@@ -293,9 +293,10 @@ namespace Welririx.UI.Web
 		public Result OnInfoNext() { return InfoNextButtonClicked(CurrentKey(), false); }
 		public Result OnInfoPrevious() { return InfoPreviousButtonClicked(CurrentKey(), false); }
 
+		/// <summary>The key of the component, or the key held when InitInfoViewer named no component.</summary>
 		private object CurrentKey()
 		{
-			object comp = CompList.GetByID(m_CompId);
+			object comp = m_CompId == null ? null : CompList.GetByID(m_CompId);
 			return comp == null ? m_Key : comp.GetType().GetProperty(comp.GetType().Name + "Key").GetValue(comp, null);
 		}
 

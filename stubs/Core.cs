@@ -88,7 +88,14 @@ namespace Welririx.Core
 		}
 		public static int CastToInt(object p_Value)
 		{
-			try { return p_Value == null || p_Value == DBNull.Value ? 0 : p_Value is string ? (int)decimal.Parse((string)p_Value, CultureInfo.InvariantCulture) : Convert.ToInt32(p_Value, CultureInfo.InvariantCulture); }
+			// A string or a fractional number drops its fraction, as a cast does.
+			try
+			{
+				if (p_Value == null || p_Value == DBNull.Value) return 0;
+				if (p_Value is string) return (int)decimal.Parse((string)p_Value, CultureInfo.InvariantCulture);
+				if (p_Value is double || p_Value is float || p_Value is decimal) return (int)Convert.ToDecimal(p_Value, CultureInfo.InvariantCulture);
+				return Convert.ToInt32(p_Value, CultureInfo.InvariantCulture);
+			}
 			catch (FormatException) { return NullDefault.IntDefault; }
 		}
 		public static long CastToLong(object p_Value)

@@ -205,7 +205,9 @@ namespace Welririx.Billing.Tests
 		[Fact]
 		public void InfoviewerShowsRunAndItsBillsAndReversesIt()
 		{
-			Browser b = RefreshUntil(Open("CreatePenaltyRunApplet").Click("btnGenerate", "ebBillType", "WATER"), "has ended").Click("btnInfoviewer");
+			Browser b = RefreshUntil(Open("CreatePenaltyRunApplet").Click("btnGenerate", "ebBillType", "WATER"), "has ended");
+			Db.Execute("UPDATE Penalty SET StopDateTime = datetime(StartDateTime, '+34 seconds') WHERE RunType = 'P'");
+			Assert.Contains("Total run time: 0 hours 0 minutes 34 seconds", b.Click("btnInfoviewer").Text);
 			Assert.Contains("2 accounts charged", b.Text);
 			Assert.Contains("Penalty charges: $15.00", b.Text);
 			Assert.Contains("Completed on", b.Text);
@@ -234,6 +236,7 @@ namespace Welririx.Billing.Tests
 			b.Click("tabComments").Click("btnNext");
 			Assert.Contains("Next run", b.Html);
 			Assert.Contains("[Comments] No comments have been entered", b.Text);
+			Assert.Contains("Not a valid PenaltyRunKey in InfoNextButtonClicked().", Open("PenaltyInfoviewerApplet", run.PenaltyKey.ToString(), "false").Click("btnNext").Text);
 		}
 	}
 }
