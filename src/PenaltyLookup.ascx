@@ -15,7 +15,7 @@
   </w:SearchGridLayout>
 </w:GroupArea>
 <w:GroupArea ID="gaPenaltyRunResults" runat="server" Title="Penalty Runs">
-  <w:Grid ID="gdPenaltyRunResults" runat="server" Moniker="Welririx.Billing.Penalty" Key="Penalty.PenaltyKey">
+  <w:Grid ID="gdPenaltyRunResults" runat="server" Moniker="Welririx.Billing.Penalty" Key="Penalty.PenaltyKey" InfoViewer="Welririx.Billing.PenaltyInfoviewerApplet" ReturnMethod="ReturnToPenaltyLookup">
     <w:GridColumn ID="gcPenaltyKey" runat="server" Bind="Penalty.PenaltyKey" DisplayName="Penalty Run" />
     <w:GridColumn ID="gcDescription" runat="server" Bind="Penalty.Description" DisplayName="Description" />
     <w:GridColumn ID="gcRunType" runat="server" Bind="Penalty.RunType" DisplayName="Type" />

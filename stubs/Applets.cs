@@ -82,6 +82,8 @@ namespace Welririx.UI.Web
 		public virtual System.Web.UI.Control CreateView() { return null; }
 		/// <summary>The host's Close: closes this applet without a result.</summary>
 		public Result OnCancel() { return CloseModalView(false); }
+		/// <summary>The host's Close for a child whose own view has none: closes it and calls back its opener.</summary>
+		public Result OnHostClose() { return CloseModalView(true); }
 		#endregion
 
 		#region Runtime entry points (called by the stand-in pages and entry)

@@ -54,6 +54,9 @@ namespace Welririx.UI.Web.Controls
 			base.OnInit(e);
 			// Added at the same place on every request, so the form's view state keeps its order.
 			((Control)Form ?? this).Controls.AddAt(0, m_MessageArea);
+			// A child applet's own page has no way to close: it gets the host window's Close.
+			if (!(this is HostPage) && AppletSession.Stack.IndexOf(Applet) > 0)
+				((Control)Form ?? this).Controls.Add(new Button { ID = "HostCloseButton", Text = "Close", Method = "OnHostClose" });
 			foreach (string[] fill in Applet.TabFills.Select(kv => new[] { kv.Key, kv.Value[0], kv.Value[1] }).ToList())
 			{
 				TabPane pane = FindById(fill[0]) as TabPane;
@@ -226,6 +229,9 @@ namespace Welririx.UI.Web.Controls
 				bar.Controls.Add(new Button { ID = "SearchSearchButton", Text = "Search", Method = "PerformSearch" });
 				bar.Controls.Add(new Button { ID = "SearchSelectButton", Text = "Select", Method = "OnSelect" });
 				bar.Controls.Add(new Button { ID = "SearchPrintButton", Text = "Print", Method = "OnPrint" });
+				// A grid that names an info viewer opens its selected row there.
+				Grid grid = All<Grid>().FirstOrDefault();
+				if (grid != null && grid.Attributes["InfoViewer"] != null) bar.Controls.Add(new Button { ID = "SearchOpenButton", Text = "Open", Method = "OnOpen" });
 			}
 			else
 			{

@@ -10,6 +10,7 @@ using Welririx.Core;
 using Welririx.Core.Data;
 using Welririx.UI.Web;
 using Welririx.UI.Web.Controls;
+using Welririx.UI.Web.Events;
 
 namespace Welririx.Core.Data
 {
@@ -134,6 +135,16 @@ namespace Welririx.Search
 			GridState state = grid == null ? null : grid.Value as GridState;
 			if (state == null || state.SelectedRows.Count == 0) return new Result(this, 0, ResultSeverity.Warning, "Select a row first.");
 			return CloseModalView(true, state);
+		}
+
+		/// <summary>Open: shows the selected row in the info viewer the grid names, which calls back the grid's ReturnMethod when it closes.</summary>
+		public Result OnOpen()
+		{
+			Grid grid = Page.All<Grid>().FirstOrDefault();
+			GridState state = grid == null ? null : grid.Value as GridState;
+			if (state == null || state.SelectedRows.Count == 0) return new Result(this, 0, ResultSeverity.Warning, "Select a row first.");
+			string callback = grid.Attributes["ReturnMethod"];
+			return CallChildApplet(grid.Attributes["InfoViewer"], callback == null ? null : (EventDelegate)Delegate.CreateDelegate(typeof(EventDelegate), this, callback), state.SelectedKey);
 		}
 
 		public Result OnPrint() { return new Result(this, 0, ResultSeverity.Warning, "Printing is not available here."); }

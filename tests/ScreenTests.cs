@@ -126,6 +126,19 @@ namespace Welririx.Billing.Tests
 		}
 
 		[Fact]
+		public void LookupOpensFoundRunInInfoviewerAndSearchesAgainOnClose()
+		{
+			Penalty found = new Penalty { Description = "Winter water" };
+			found.Add();
+			Browser b = Open("PenaltyLookupApplet").Click("SearchSearchButton", "ebDescription", "Winter").Click("SearchOpenButton", "gdPenaltyRunResults$sel", "0");
+			Assert.Contains("Penalty Run Infoviewer Penalty Run " + found.PenaltyKey + " Description:", b.Text);
+			new Penalty { Description = "Winter sewer" }.Add();
+			b.Click("HostCloseButton");
+			Assert.Contains("Winter water", b.Text);
+			Assert.Contains("Winter sewer", b.Text);
+		}
+
+		[Fact]
 		public void RunPopupWithKeyShowsThatRunAndSelectFillsTheLookup()
 		{
 			Penalty first = new Penalty { Description = "First" }, second = new Penalty { Description = "Second" };
