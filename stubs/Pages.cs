@@ -303,7 +303,11 @@ namespace Welririx.UI.Web
 					html.Append("<form action=\"applet.axd\"><input type=\"hidden\" name=\"name\" value=\"" + t.FullName + "\" />Saved condition (empty for a new one): <input name=\"config\" size=\"60\" /> <button type=\"submit\">Open</button></form>");
 					continue;
 				}
-				foreach (MethodInfo m in t.GetMethods(BindingFlags.Public | BindingFlags.Instance).Where(x => x.Name == "InitView" && x.DeclaringType.Assembly == project))
+				MethodInfo[] views = t.GetMethods(BindingFlags.Public | BindingFlags.Instance).Where(x => x.Name == "InitView" && x.DeclaringType.Assembly == project).ToArray();
+				// An applet that works on an account, bill or line item(s) is offered only with one:
+				// its other overloads are helpers that the item overloads call after saving the item.
+				bool items = views.Any(TakesItem);
+				foreach (MethodInfo m in views.Where(v => !items || TakesItem(v)))
 				{
 					html.Append("<form action=\"applet.axd\"><input type=\"hidden\" name=\"name\" value=\"" + t.FullName + "\" />");
 					foreach (ParameterInfo p in m.GetParameters())
@@ -313,6 +317,11 @@ namespace Welririx.UI.Web
 			}
 			p_Context.Response.ContentType = "text/html";
 			p_Context.Response.Write(html.Append("</body></html>").ToString());
+		}
+
+		private static bool TakesItem(MethodInfo p_View)
+		{
+			return p_View.GetParameters().Any(p => p.ParameterType.IsInterface || p.ParameterType == typeof(System.Collections.ArrayList));
 		}
 	}
 }
