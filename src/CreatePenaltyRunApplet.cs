@@ -782,8 +782,10 @@ namespace Welririx.Billing
               {
                 DateTime RunDate = NullDefault.DateTimeDefault;
                 // For "Run Now", SetToRunNow has put the current time on the schedule but not into
-                // this control. RunDate therefore takes whatever the start date box holds.
+                // this control, so RunDate takes the schedule's time, not what the start date box holds.
                 l_Result += GetFormControlValue(_STARTDATETIME_ControlId, ref RunDate);
+                if (int.Parse(GetControlValue(GetDecoratedName(_PROCESSMETHOD_ControlID)).ToString()) == 0)
+                  RunDate = penalty.Schedule.TimeSchedule.StartingDate;
 
                 penalty.CommitNumber = Converter.CastToInt(l_hshBillingBatchManagerConfigInfo["CommitNumber"]);
                 
@@ -805,10 +807,9 @@ namespace Welririx.Billing
                 l_Result += penalty.SchedulePenalty(CommitNumber);
               }
 
-              // This reads the processing method again and queues the task whenever "Run Now" is
-              // chosen. It runs even if scheduling above did not succeed, because it sits outside
-              // the success check.
-              if (int.Parse(GetControlValue(GetDecoratedName(_PROCESSMETHOD_ControlID)).ToString()) == 0)
+              // This reads the processing method again and queues the task when "Run Now" is
+              // chosen and scheduling above succeeded.
+              if (l_Result.IsSuccess && int.Parse(GetControlValue(GetDecoratedName(_PROCESSMETHOD_ControlID)).ToString()) == 0)
               {
 
                 BatchManagerProxy.EnqueueWelririxBatchTask(penalty.Schedule);

@@ -490,10 +490,12 @@ namespace Welririx.Billing
                     {
                         DateTime runDate = NullDefault.DateTimeDefault;
 
-                        // The start date control is read even for a run-now request. A null
-                        // control value fails the whole creation before any field of the new run
-                        // is set.
+                        // The start date control is read even for a run-now request, which then
+                        // takes the time SetToRunNow put on the schedule. A null control value
+                        // fails the whole creation before any field of the new run is set.
                         res += GetFormControlValue(PenaltyInfoviewerApplet.StartDateTimeControl, ref runDate);
+                        if (GetProcessingMethod() == 0)
+                            runDate = penalty[DestinationPenaltyIndex].Schedule.TimeSchedule.StartingDate;
                         if (res.IsSuccess)
                         {
                             penalty[DestinationPenaltyIndex].CommitNumber = Converter.CastToInt(inputs["CommitNumber"]);
@@ -537,10 +539,9 @@ namespace Welririx.Billing
                             }
                         }
                     }
-                    // For run now, the task is queued with the batch manager after processing or
-                    // scheduling. The queueing does not depend on whether those steps succeeded,
-                    // and its return value is not checked.
-                    if (GetProcessingMethod() == 0)
+                    // For run now, the task is queued with the batch manager once processing or
+                    // scheduling succeeded.
+                    if (res.IsSuccess && GetProcessingMethod() == 0)
                     {
                         BatchManagerProxy.EnqueueWelririxBatchTask(penalty[DestinationPenaltyIndex].PenaltyKey,
                                                                  penalty[DestinationPenaltyIndex].Schedule);
@@ -1132,9 +1133,8 @@ namespace Welririx.Billing
                     res += OpenMessageBox(localString + currentDate, CmdShowMessageBox.MessageBoxType.Information);
                 }
 
-                // The run-now enqueue is attempted even when UpdatePenaltySchedule failed, as long
-                // as setting the time schedule succeeded.
-                if (GetProcessingMethod() == 0)
+                // The run-now enqueue is attempted only when UpdatePenaltySchedule succeeded.
+                if (res.IsSuccess && GetProcessingMethod() == 0)
                 {
                     BatchManagerProxy.EnqueueWelririxBatchTask(penaltyRun.PenaltyKey, penaltyRun.Schedule);
                 }
@@ -1289,7 +1289,7 @@ namespace Welririx.Billing
                                 res += DisableNavigationButton(CancelButtonControl, false);
                                 if (res.IsSuccess)
                                 {
-                                    res += ProcessScheduleStatus();
+                                    res += ProcessScheduleStatus(penalty);
                                 }
                             }
                         }
@@ -1931,30 +1931,30 @@ namespace Welririx.Billing
             return res;
         }
 
-        private Result ProcessScheduleStatus()
+        private Result ProcessScheduleStatus(IPenalty penalty)
         {
             var res = Result.Success;
 
-            if (Penalty.Schedule.TaskStatus == BatchTaskStatus.Running)
+            if (penalty.Schedule.TaskStatus == BatchTaskStatus.Running)
             {
-                res += CalculateRunningValues();
+                res += CalculateRunningValues(penalty);
             }
             else
             {
                 string status = NullDefault.StringDefault;
                 // The status text is blank for any other non-running state.
-                if (Penalty.Schedule.TaskStatus == BatchTaskStatus.NotScheduled
-                    || Penalty.Schedule.TaskStatus == BatchTaskStatus.Scheduled
-                    || Penalty.Schedule.TaskStatus == BatchTaskStatus.Initialized)
+                if (penalty.Schedule.TaskStatus == BatchTaskStatus.NotScheduled
+                    || penalty.Schedule.TaskStatus == BatchTaskStatus.Scheduled
+                    || penalty.Schedule.TaskStatus == BatchTaskStatus.Initialized)
                 {
                     status = " ...Scheduled.";
                 }
-                else if (Penalty.Schedule.TaskStatus == BatchTaskStatus.Initializing)
+                else if (penalty.Schedule.TaskStatus == BatchTaskStatus.Initializing)
                 {
                     status = "Intializing...";
                 }
-                else if (Penalty.Schedule.TaskStatus == BatchTaskStatus.Halted
-                         || Penalty.Schedule.TaskStatus == BatchTaskStatus.Halting)
+                else if (penalty.Schedule.TaskStatus == BatchTaskStatus.Halted
+                         || penalty.Schedule.TaskStatus == BatchTaskStatus.Halting)
                 {
                     status = "Halting...";
                 }
@@ -1968,18 +1968,18 @@ namespace Welririx.Billing
             return res;
         }
 
-        private Result CalculateRunningValues()
+        private Result CalculateRunningValues(IPenalty penalty)
         {
             var res = Result.Success;
             var progress = "Running...";
 
             // Which value should we display
-            if (Penalty.NumberOfAccounts > 0)
+            if (penalty.NumberOfAccounts > 0)
             {
-                res += SetControlValueContaining(AccountsPerMinuteControl, Penalty.RunAverage);
-                res += SetControlValueContaining(AccountsProcessedControl, Penalty.NumberOfAccounts);
-                res += SetControlValueContaining(TotalAccountsControl, Penalty.TotalNumberOfAccounts);
-                res += SetElapsedandRemainingTimes();
+                res += SetControlValueContaining(AccountsPerMinuteControl, penalty.RunAverage);
+                res += SetControlValueContaining(AccountsProcessedControl, penalty.NumberOfAccounts);
+                res += SetControlValueContaining(TotalAccountsControl, penalty.TotalNumberOfAccounts);
+                res += SetElapsedandRemainingTimes(penalty);
 
                 // Progress is always total Penalty runs / number processed
                 if (res.IsSuccess)
@@ -1987,15 +1987,15 @@ namespace Welririx.Billing
                     decimal remainder = 0;
                     // This repeats the outer NumberOfAccounts > 0 test, so the else branch that
                     // sets 100 is never reached from here.
-                    if (Penalty.NumberOfAccounts > 0)
+                    if (penalty.NumberOfAccounts > 0)
                     {
                         // Percent complete is charged accounts over TotalNumberOfAccounts times
                         // 100, rounded up below. Example: 37 of 1,200 is 3.08, shown as "4 %".
-                        remainder = Penalty.NumberOfAccounts/(decimal) Penalty.TotalNumberOfAccounts*100;
+                        remainder = penalty.NumberOfAccounts/(decimal) penalty.TotalNumberOfAccounts*100;
                     }
                     else
                     {
-                        if (Penalty.NumberOfAccounts.Equals(NullDefault.IntDefault))
+                        if (penalty.NumberOfAccounts.Equals(NullDefault.IntDefault))
                         {
                             remainder = 100;
                         }
@@ -2010,7 +2010,7 @@ namespace Welririx.Billing
             return res;
         }
 
-        private Result SetElapsedandRemainingTimes()
+        private Result SetElapsedandRemainingTimes(IPenalty penalty)
         {
             var res = Result.Success;
             var elapsedTimeString = string.Empty;
@@ -2018,18 +2018,18 @@ namespace Welririx.Billing
 
             // Elapsed time is measured from the run's StartDateTime to the web server's clock.
             // Whole hours are counted from the total, so days are included.
-            var elapsed = DateTime.Now - Penalty.StartDateTime;
-            if (Penalty.TotalNumberOfAccounts > 0)
+            var elapsed = DateTime.Now - penalty.StartDateTime;
+            if (penalty.TotalNumberOfAccounts > 0)
             {
                 var timeElapsedHr = Math.Floor(elapsed.TotalHours);
                 var timeElapsedMin = elapsed.Minutes;
                 elapsedTimeString = timeElapsedHr + " Hours and " + timeElapsedMin + " Minutes";
 
-                var totalAccounts = (decimal) Penalty.TotalNumberOfAccounts;
+                var totalAccounts = (decimal) penalty.TotalNumberOfAccounts;
                 // The denominator of the time-left ratio includes NumberOfExceptions, but the
                 // enclosing branch only checks TotalNumberOfAccounts. The accounts-processed count
                 // shown on screen comes from NumberOfAccounts alone.
-                var processedAccounts = Penalty.NumberOfAccounts + Penalty.NumberOfExceptions;
+                var processedAccounts = penalty.NumberOfAccounts + penalty.NumberOfExceptions;
                 var accountsLeftToProcess = totalAccounts - processedAccounts;
                 // Projected time left scales elapsed time by the ratio of unprocessed to processed
                 // accounts, where exceptions count as processed. Example: 30 minutes elapsed with

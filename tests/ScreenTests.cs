@@ -227,6 +227,13 @@ namespace Welririx.Billing.Tests
 			Assert.Contains("501 1001 WATER", b.Click("tabBills").Text);
 			b.Click("tabStatus").Click("chkReverseRun", "chkReverseRun", "on").Click("btnGenerate");
 			Assert.Contains("The reverse run was generated.", b.Text);
+			// While the reversal runs, Refresh shows its counters, not the viewed run's.
+			string reversal = "ScheduleKey = (SELECT ScheduleKey FROM Penalty WHERE RunType = 'R')";
+			for (int i = 0; i < 60 && Count("SELECT COUNT(*) FROM BatchSchedule WHERE TaskStatus = 'Stopped' AND " + reversal) == 0; i++) Thread.Sleep(250);
+			Db.Execute("UPDATE BatchSchedule SET TaskStatus = 'Running' WHERE " + reversal);
+			Db.Execute("UPDATE Penalty SET NumberOfAccounts = 1, TotalNumberOfAccounts = 4 WHERE RunType = 'R'");
+			Assert.Contains("Accounts processed: 1 out of 4 accounts", b.Click("btnRefresh").Text);
+			Db.Execute("UPDATE BatchSchedule SET TaskStatus = 'Stopped' WHERE " + reversal);
 			RefreshUntil(b, "Completed on");
 			Assert.Matches(" 501 1001 \\d+ -10 ", b.Click("tabReversed").Text);
 			Assert.Equal(-15, Count("SELECT TotalAmount FROM Penalty WHERE RunType = 'R'"));
