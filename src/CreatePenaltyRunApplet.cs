@@ -182,7 +182,7 @@ namespace Welririx.Billing
         }
         else
         {
-          l_Result += new Welririx.Core.Result(this, (long)AppletResultCodes.NULLComponent, ResultSeverity.Error, "Penalty Run component is null in SetDefaultValues");
+          l_Result += new Welririx.Core.Result(this, AppletResultCodes.NULLComponent, ResultSeverity.Error, "Penalty Run component is null in SetDefaultValues");
         }
       }
 
@@ -244,7 +244,7 @@ namespace Welririx.Billing
           }
           else
           {
-            l_Result += new Welririx.Core.Result(this, (long)AppletResultCodes.NOTFOUNDControl, ResultSeverity.Error, "uccPenaltySchedule not found in InitialLoad");
+            l_Result += new Welririx.Core.Result(this, AppletResultCodes.NOTFOUNDControl, ResultSeverity.Error, "uccPenaltySchedule not found in InitialLoad");
           }
 
           // Cancel stays disabled on the entry page. Refreshing it re-enables the button only once
@@ -262,7 +262,7 @@ namespace Welririx.Billing
             }
             else
             {
-              l_Result += new Welririx.Core.Result(this, (long)AppletResultCodes.NOTFOUNDControl, ResultSeverity.Error, "Route control not found in InitialLoad().");
+              l_Result += new Welririx.Core.Result(this, AppletResultCodes.NOTFOUNDControl, ResultSeverity.Error, "Route control not found in InitialLoad().");
             }
           }
         
@@ -343,7 +343,7 @@ namespace Welririx.Billing
           }
           else
           {
-            l_Result += new Welririx.Core.Result(this, (long)AppletResultCodes.NULLComponent, ResultSeverity.Error, "Penalty component is null in OnBillTypePopupClose");
+            l_Result += new Welririx.Core.Result(this, AppletResultCodes.NULLComponent, ResultSeverity.Error, "Penalty component is null in OnBillTypePopupClose");
           }
         }
       }
@@ -377,7 +377,7 @@ namespace Welririx.Billing
       }
       else
       {
-        l_Result += new Welririx.Core.Result(this, (long)AppletResultCodes.NULLComponent, ResultSeverity.Error, "Penalty component is null in OnClickPenaltyInfoviewer");
+        l_Result += new Welririx.Core.Result(this, AppletResultCodes.NULLComponent, ResultSeverity.Error, "Penalty component is null in OnClickPenaltyInfoviewer");
       }
         return l_Result;
     }
@@ -479,7 +479,7 @@ namespace Welririx.Billing
 
       {
 
-        l_Result += new Welririx.Core.Result(this, (long)AppletResultCodes.NULLComponent, ResultSeverity.Error, "Penalty component is null in OnClickRoutePopup");
+        l_Result += new Welririx.Core.Result(this, AppletResultCodes.NULLComponent, ResultSeverity.Error, "Penalty component is null in OnClickRoutePopup");
 
       }
 
@@ -527,7 +527,7 @@ namespace Welririx.Billing
 
           {
 
-            l_Result += new Welririx.Core.Result(this, (long)AppletResultCodes.NULLComponent, ResultSeverity.Error, "Penalty component is null in OnRoutePopupClose");
+            l_Result += new Welririx.Core.Result(this, AppletResultCodes.NULLComponent, ResultSeverity.Error, "Penalty component is null in OnRoutePopupClose");
 
           }
 
@@ -619,7 +619,7 @@ namespace Welririx.Billing
       }
       else
       {
-        l_Result += new Welririx.Core.Result(this, (long)AppletResultCodes.NULLComponent, ResultSeverity.Error, "Penalty component is null in OnClickRefresh().");
+        l_Result += new Welririx.Core.Result(this, AppletResultCodes.NULLComponent, ResultSeverity.Error, "Penalty component is null in OnClickRefresh().");
       }
       return l_Result;
     }
@@ -710,7 +710,7 @@ namespace Welririx.Billing
       }
       else
       {
-        l_Result += new Welririx.Core.Result(this, (long)AppletResultCodes.NULLComponent, ResultSeverity.Error, "BillRun component is null in ProcessScheduleStatus");
+        l_Result += new Welririx.Core.Result(this, AppletResultCodes.NULLComponent, ResultSeverity.Error, "BillRun component is null in ProcessScheduleStatus");
       }
       return l_Result;
     }
@@ -728,7 +728,7 @@ namespace Welririx.Billing
         IPenalty l_Penalty = CompList.GetByID(m_PENALTY) as IPenalty;
         if (l_Penalty == null)
         {
-          l_Result += new Result(this, (long)AppletResultCodes.NULLComponent, ResultSeverity.Error, "Penalty component is null in CreatePenalty");
+          l_Result += new Result(this, AppletResultCodes.NULLComponent, ResultSeverity.Error, "Penalty component is null in CreatePenalty");
         }
 
         if (l_Result.IsSuccess)
@@ -845,7 +845,7 @@ namespace Welririx.Billing
       }
       else
       {
-        l_Result += new Welririx.Core.Result(this, (long)AppletResultCodes.NULLComponent, ResultSeverity.Error, "Penalty component is null in SetToRunNow");
+        l_Result += new Welririx.Core.Result(this, AppletResultCodes.NULLComponent, ResultSeverity.Error, "Penalty component is null in SetToRunNow");
       }
       return l_Result;
     }
@@ -884,12 +884,12 @@ namespace Welririx.Billing
         }
         if (!l_Result.IsSuccess)
         {
-          l_Result += new Welririx.Core.Result(this, (long)AppletResultCodes.FAILGeneric, ResultSeverity.Error, "Display Message failed. in DisplayMessage.");
+          l_Result += new Welririx.Core.Result(this, AppletResultCodes.FAILGeneric, ResultSeverity.Error, "Display Message failed. in DisplayMessage.");
         }
       }
       else
       {
-        l_Result += new Welririx.Core.Result(this, (long)AppletResultCodes.FAILGeneric, ResultSeverity.Error, "Unable to read resource file in DisplayMessage.");
+        l_Result += new Welririx.Core.Result(this, AppletResultCodes.FAILGeneric, ResultSeverity.Error, "Unable to read resource file in DisplayMessage.");
       }
 
       return l_Result;
@@ -915,12 +915,12 @@ namespace Welririx.Billing
         }
         else
         {
-          l_Result += new Welririx.Core.Result(this, (long)AppletResultCodes.NOTFOUNDControl, ResultSeverity.Error, "Control " + p_ControlID + " value is null in GetFormControlValue");
+          l_Result += new Welririx.Core.Result(this, AppletResultCodes.NOTFOUNDControl, ResultSeverity.Error, "Control " + p_ControlID + " value is null in GetFormControlValue");
         }
       }
       catch (InvalidCastException ex)
       {
-        l_Result += new Welririx.Core.Result(this, (long)AppletResultCodes.EXCEPTIONSystem, ResultSeverity.Error, "Invalid Cast Exception", ex);
+        l_Result += new Welririx.Core.Result(this, AppletResultCodes.EXCEPTIONSystem, ResultSeverity.Error, "Invalid Cast Exception", ex);
       }
 
       return l_Result;
@@ -940,7 +940,7 @@ namespace Welririx.Billing
       }
       else
       {
-        l_Result += new Welririx.Core.Result(this, (long)AppletResultCodes.NOTFOUNDControl, ResultSeverity.Error, "Control " + p_ControlID + " value is null in GetFormControlValue");
+        l_Result += new Welririx.Core.Result(this, AppletResultCodes.NOTFOUNDControl, ResultSeverity.Error, "Control " + p_ControlID + " value is null in GetFormControlValue");
       }
 
       return l_Result;
@@ -979,7 +979,7 @@ namespace Welririx.Billing
       }
       else
       {
-        l_Result += new Welririx.Core.Result(this, (long)AppletResultCodes.NULLComponent, ResultSeverity.Error, "Penalty component is null in HaltPenalty");
+        l_Result += new Welririx.Core.Result(this, AppletResultCodes.NULLComponent, ResultSeverity.Error, "Penalty component is null in HaltPenalty");
       }
 
       return l_Result;
@@ -1002,7 +1002,7 @@ namespace Welririx.Billing
       }
       else
       {
-        l_Result += new Welririx.Core.Result(this, (long)AppletResultCodes.NULLComponent, ResultSeverity.Error, "Penalty component is null in RenderCreatePenalty");
+        l_Result += new Welririx.Core.Result(this, AppletResultCodes.NULLComponent, ResultSeverity.Error, "Penalty component is null in RenderCreatePenalty");
       }
 
       if (l_Result.IsSuccess)
@@ -1074,10 +1074,10 @@ namespace Welririx.Billing
     }
     private void CalculateTimeLeft(IPenalty penalty)
     {
-      decimal NumberOfAccount = (decimal)penalty.TotalNumberOfAccounts;
+      decimal NumberOfAccount = penalty.TotalNumberOfAccounts;
       // Exceptions are added to the processed count so that failed accounts do not keep the
       // time-left estimate from ever reaching zero.
-      decimal processedAccounts = (decimal)(penalty.NumberOfAccounts + penalty.NumberOfExceptions);
+      decimal processedAccounts = penalty.NumberOfAccounts + penalty.NumberOfExceptions;
       decimal accountsLeft = NumberOfAccount - processedAccounts;
 
       TimeSpan runTime = System.DateTime.Now - penalty.StartDateTime;
@@ -1132,7 +1132,7 @@ namespace Welririx.Billing
           }
           else
           {
-            l_Result += new Welririx.Core.Result(this, (long)AppletResultCodes.NULLComponent, ResultSeverity.Error, "Penalty component is null in SetPenaltyTimeSchedule");
+            l_Result += new Welririx.Core.Result(this, AppletResultCodes.NULLComponent, ResultSeverity.Error, "Penalty component is null in SetPenaltyTimeSchedule");
           }
         }
       }

@@ -773,7 +773,7 @@ namespace Welririx.Billing
 
             if (returnResult.IsSuccess)
             {
-                returnResult = new Result((long)p_iErrorCode, ResultSeverity.ApplicationError, p_sMessageId);
+                returnResult = new Result(p_iErrorCode, ResultSeverity.ApplicationError, p_sMessageId);
             }
 
             return returnResult;

@@ -361,7 +361,7 @@ namespace Welririx.Billing
             Result res = Result.Success;
             // The Reversed tab is hidden while viewing a reversal, because a reversal has no
             // reversals of its own to list.
-            res += Page.AddCommand(new CmdShowTab(this.GetDecoratedName(PenaltyInfoviewerApplet.TabPaneControl), "tabReversed", ((IPenaltyBase)Penalty).RunType != PenaltyRunType.Reverse));
+            res += Page.AddCommand(new CmdShowTab(this.GetDecoratedName(PenaltyInfoviewerApplet.TabPaneControl), "tabReversed", Penalty.RunType != PenaltyRunType.Reverse));
 
             return res;
         }
@@ -525,7 +525,7 @@ namespace Welririx.Billing
                                 // source's Penaltys collection. The Reversed tab lists bills from
                                 // that collection. SchedulePenalty runs only if both steps
                                 // succeeded.
-                                res += penalty[DestinationPenaltyIndex].ReversalOfRun.CopyFrom((IComponent)penalty[SourcePenaltyIndex]);
+                                res += penalty[DestinationPenaltyIndex].ReversalOfRun.CopyFrom(penalty[SourcePenaltyIndex]);
                                  res += penalty[SourcePenaltyIndex].Penaltys.Add(penalty[DestinationPenaltyIndex]);
                                 if (res.IsSuccess)
                                 {

@@ -136,7 +136,7 @@ namespace Welririx.Billing
                 // result is appended after it.
                 res += base.PerformSearch();
                 //Control not found
-                res += new Result(this, (long)ResultCodesApplet.CONTROLNotFound, ResultSeverity.Exception, "Unable to find control in PerformSearch().");
+                res += new Result(this, ResultCodesApplet.CONTROLNotFound, ResultSeverity.Exception, "Unable to find control in PerformSearch().");
             }
             return res;
         }
@@ -159,7 +159,7 @@ namespace Welririx.Billing
             else
             {
                 //Control not found
-                res += new Result(this, (long)ResultCodesApplet.CONTROLNotFound, ResultSeverity.Exception, "Unable to find control in OnClickRunPopup().");
+                res += new Result(this, ResultCodesApplet.CONTROLNotFound, ResultSeverity.Exception, "Unable to find control in OnClickRunPopup().");
             }
 
             return res;
@@ -204,7 +204,7 @@ namespace Welririx.Billing
             else
             {
                 //Control not found
-                res += new Result(this, (long)ResultCodesApplet.CONTROLNotFound, ResultSeverity.Exception, "Unable to find control in OnClickRoutePopup().");
+                res += new Result(this, ResultCodesApplet.CONTROLNotFound, ResultSeverity.Exception, "Unable to find control in OnClickRoutePopup().");
             }
 
             return res;
@@ -265,7 +265,7 @@ namespace Welririx.Billing
             else
             {
                 //Control not found
-                res += new Result(this, (long)ResultCodesApplet.CONTROLNotFound, ResultSeverity.Exception, "Unable to find control in PopulatePenalyRunType().");
+                res += new Result(this, ResultCodesApplet.CONTROLNotFound, ResultSeverity.Exception, "Unable to find control in PopulatePenalyRunType().");
             }
 
             // Cycle, route and the extra grid columns are enabled only for users holding the
@@ -279,7 +279,7 @@ namespace Welririx.Billing
                 }
                 else
                 {
-                    res += new Result(this, (long)ResultCodesApplet.CONTROLNotFound, ResultSeverity.Exception, "Cycle control not found in PopulatePenalyRunType().");
+                    res += new Result(this, ResultCodesApplet.CONTROLNotFound, ResultSeverity.Exception, "Cycle control not found in PopulatePenalyRunType().");
                 }
 
                 if (res.IsSuccess)
@@ -291,7 +291,7 @@ namespace Welririx.Billing
                     }
                     else
                     {
-                        res += new Result(this, (long)ResultCodesApplet.CONTROLNotFound, ResultSeverity.Exception, "Route Id control not found in PopulatePenalyRunType().");
+                        res += new Result(this, ResultCodesApplet.CONTROLNotFound, ResultSeverity.Exception, "Route Id control not found in PopulatePenalyRunType().");
                     }
                 }
                 
@@ -357,7 +357,7 @@ namespace Welririx.Billing
             else
             {
                 //Control not found
-                res += new Result(this, (long)ResultCodesApplet.CONTROLNotFound, ResultSeverity.Exception, "Navigation Bar not found in SetNavBarButtonsOnLoad()." );
+                res += new Result(this, ResultCodesApplet.CONTROLNotFound, ResultSeverity.Exception, "Navigation Bar not found in SetNavBarButtonsOnLoad()." );
 
             }
             return res;

@@ -87,7 +87,7 @@ namespace Welririx.Billing
                 }
                 else
                 {
-                    result += new Result(this, (long)ResultCodesApplet.NULLComponent, ResultSeverity.Error,
+                    result += new Result(this, ResultCodesApplet.NULLComponent, ResultSeverity.Error,
                         "Penalty Run component is null in SetDefaultValues");
                 }
             }
@@ -137,7 +137,7 @@ namespace Welririx.Billing
             }
             else
             {
-                result += new Result(this, (long)ResultCodesApplet.NULLComponent, ResultSeverity.Error,
+                result += new Result(this, ResultCodesApplet.NULLComponent, ResultSeverity.Error,
                     "Account object is NULL One Off Penalty Run.");
                 return result;
             }
@@ -172,7 +172,7 @@ namespace Welririx.Billing
             }
             else
             {
-                result += new Result(this, (long)ResultCodesApplet.NULLComponent, ResultSeverity.Error,
+                result += new Result(this, ResultCodesApplet.NULLComponent, ResultSeverity.Error,
                     "Bill object is NULL One Off Penalty Run.");
                 return result;
             }
@@ -206,7 +206,7 @@ namespace Welririx.Billing
             }
             else
             {
-                result += new Result(this, (long)ResultCodesApplet.NULLComponent, ResultSeverity.Error,
+                result += new Result(this, ResultCodesApplet.NULLComponent, ResultSeverity.Error,
                     "Line Item object is NULL One Off Penalty Run.");
                 return result;
             }
@@ -407,7 +407,7 @@ namespace Welririx.Billing
                     // the waive.
                     if (objPenalty.ReversalOfRun.PenaltyKey <= m_ONE)
                     {
-                        result += new Result(this, (long)ResultCodesApplet.FAILEDLoad, ResultSeverity.Error,
+                        result += new Result(this, ResultCodesApplet.FAILEDLoad, ResultSeverity.Error,
                             "No previous penalty run found for selection. It may be possible penalty run type is" +
                             " different than reversal run type. Type being P-enalty run, O-ne off, R-eversal.");
                     }
@@ -415,7 +415,7 @@ namespace Welririx.Billing
             }
             else
             {
-                result += new Result(this, (long)ResultCodesApplet.NULLComponent, ResultSeverity.Error,
+                result += new Result(this, ResultCodesApplet.NULLComponent, ResultSeverity.Error,
                     "Penalty component is null in LoadPenaltyObject()");
             }
 
@@ -456,7 +456,7 @@ namespace Welririx.Billing
             }
             else
             {
-                result += new Result(this, (long)ResultCodesApplet.NULLComponent, ResultSeverity.Error,
+                result += new Result(this, ResultCodesApplet.NULLComponent, ResultSeverity.Error,
                     "Penalty component is null in GetSetItemKey()");
                 return result;
             }
@@ -488,13 +488,13 @@ namespace Welririx.Billing
                 {
                     // A failed ProcessPenalty keeps its own errors, and this adds a page-level
                     // error on top. The result box then stays hidden.
-                    result += new Result(this, (long)ResultCodesApplet.FAILEDOperation, ResultSeverity.Error,
+                    result += new Result(this, ResultCodesApplet.FAILEDOperation, ResultSeverity.Error,
                         "Unable to generate penalties in GenerateOneOffPenalty()");
                 }
             }
             else
             {
-                result += new Result(this, (long)ResultCodesApplet.NULLComponent, ResultSeverity.Error,
+                result += new Result(this, ResultCodesApplet.NULLComponent, ResultSeverity.Error,
                     "Penalty component is null in GenerateOneOffPenalty()");
             }
 
@@ -557,7 +557,7 @@ namespace Welririx.Billing
             }
             else
             {
-                result += new Result(this, (long)ResultCodesApplet.NULLComponent, ResultSeverity.Error, 
+                result += new Result(this, ResultCodesApplet.NULLComponent, ResultSeverity.Error, 
                     "Penalty component is null in DisplaySuccessMessage()");
             }
 
