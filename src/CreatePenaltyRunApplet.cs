@@ -800,11 +800,8 @@ namespace Welririx.Billing
                 penalty.Schedule.Task.TaskType = "1";
                 penalty.Schedule.Task.Moniker = m_RUNMoniker;
 
-                int CommitNumber = Converter.CastToInt(l_hshBillingBatchManagerConfigInfo["CommitNumber"]);
-
-                // The commit number is read from the config table a second time and passed in
-                // explicitly, besides being set on the penalty above.
-                l_Result += penalty.SchedulePenalty(CommitNumber);
+                // The commit number set on the penalty above is also passed in explicitly.
+                l_Result += penalty.SchedulePenalty(penalty.CommitNumber);
               }
 
               // This reads the processing method again and queues the task when "Run Now" is

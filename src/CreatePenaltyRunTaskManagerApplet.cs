@@ -113,10 +113,9 @@ namespace Welririx.Billing
 				Result			returnResult = Result.Success ;
 
 				returnResult = GetPenaltyRunStateValue(m_SVPENALTYRUNTASKCONDITION, out m_PenaltyRunConfig);
-				object objTaskConfig = m_PenaltyRunConfig;
-			    if((returnResult.IsSuccess) && (objTaskConfig != null))
+			    if((returnResult.IsSuccess) && (m_PenaltyRunConfig != null))
 				{    
-					xsl.Serialize(sw, objTaskConfig);
+					xsl.Serialize(sw, m_PenaltyRunConfig);
 				}
 				return sb.ToString();
 			}

@@ -385,8 +385,7 @@ namespace Welririx.Billing
 						// key above int.MaxValue would not fit.
 						_penalty.Bill.BillKey = (int)_initKey;
 
-						IBill _bill = ServerApplication.NewComponent("Welririx.Billing.Bill", base.CurrentUser.UserInfo) as IBill;
-						_bill = (IBill)_penaltyItemKey;
+						IBill _bill = (IBill)_penaltyItemKey;
 						res += _bill.LoadByKey();
 						
 						if (!res.IsSuccess)
@@ -406,8 +405,7 @@ namespace Welririx.Billing
 						_initKey = ((ILineItem)_penaltyItemKey).LineItemKey;
 						_penalty.LineItem.LineItemKey = _initKey;
 						
-						ILineItem _lnItem = ServerApplication.NewComponent("Welririx.Billing.LineItem", base.CurrentUser.UserInfo) as ILineItem;
-						_lnItem = (ILineItem)_penaltyItemKey;
+						ILineItem _lnItem = (ILineItem)_penaltyItemKey;
 						res += _lnItem.LoadByKey();
 						
 						if (!res.IsSuccess)
@@ -420,8 +418,7 @@ namespace Welririx.Billing
 					#endregion
 					#region LineItems
 					case WaiveMode.LineItems:
-						ArrayList _lnItems = new ArrayList();
-						_lnItems = (ArrayList)_penaltyItemKey;
+						ArrayList _lnItems = (ArrayList)_penaltyItemKey;
 
 						// Only the first line item is loaded; its bill type sets the defaults for
 						// every selected line, so all lines are expected to share one bill.
