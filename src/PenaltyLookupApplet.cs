@@ -37,9 +37,7 @@ namespace Welririx.Billing
         private const string m_ebRoute = "ebRoute";
         private const string m_ebCycle = "ebCycle";
         private const string m_ebPenaltyRun = "ebPenaltyRun";
-        private const string m_ROUTEEditBox = "ebRoute";
         private const string m_PENALTYRUNGrid = "gdPenaltyRunResults";
-        private const string m_CYCLEEditBox = "ebCycle";
 
         //
         // Result Codes
@@ -272,7 +270,7 @@ namespace Welririx.Billing
             // Utility Billing licence.
             if (res.IsSuccess && CurrentUser.HasLicense("Utility Billing"))
             {
-                EditBox oEditBoxCycle = FindControl(c_SearchEditPrefix + "ebCycle") as EditBox;
+                EditBox oEditBoxCycle = FindControl(c_SearchEditPrefix + m_ebCycle) as EditBox;
                 if (oEditBoxCycle != null)
                 {
                     oEditBoxCycle.Enabled = true;
@@ -284,7 +282,7 @@ namespace Welririx.Billing
 
                 if (res.IsSuccess)
                 {
-                    EditBox oEditBoxRoute = FindControl(c_SearchEditPrefix + "ebRoute") as EditBox;
+                    EditBox oEditBoxRoute = FindControl(c_SearchEditPrefix + m_ebRoute) as EditBox;
                     if (oEditBoxRoute != null)
                     {
                         oEditBoxRoute.Enabled = true;

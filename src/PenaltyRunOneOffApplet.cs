@@ -55,7 +55,7 @@ namespace Welririx.Billing
         {
             get
             {
-                return this.PagePath + @"/PenaltyRunOneOff.aspx";
+                return this.PagePath + "/" + m_OneOffPenaltyPopupPage;
             }
         }
         #endregion
@@ -545,7 +545,7 @@ namespace Welririx.Billing
             {
                 // The component is reloaded only when processing gave it a key above 1. It is the
                 // stored record that gets displayed.
-                if (objPenalty.PenaltyKey > 1)
+                if (objPenalty.PenaltyKey > m_ONE)
                 {
                     result += objPenalty.LoadByKey();
                 }

@@ -22,9 +22,7 @@ namespace Welririx.Billing
         {
             get
             {
-                // This must name the same control as m_PENALTYKEY_SEARCHPage, or the popup loads a
-                // different view.
-                return PagePath + @"/PenaltyRunPopup.ascx";
+                return PagePath + "/" + m_PENALTYKEY_SEARCHPage;
             }
         }
 
