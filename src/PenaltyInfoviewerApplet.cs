@@ -103,7 +103,7 @@ namespace Welririx.Billing
         // Tab name for Exception Tab
         private const string ExceptionTab = "Exception";
 
-        // Tab name forR everse Tab
+        // Tab name for Reverse Tab
         private const string ReverseTab = "Reversed";
 
         // Tab name for Log Tab
@@ -168,7 +168,7 @@ namespace Welririx.Billing
         private const string BillTypeControl = "ebBillType";
 
         // CheckBox for reverse
-        private const string ReverseButtonControl = "chkReverseRun";
+        private const string ReverseCheckBoxControl = "chkReverseRun";
 
         // This is to set processing method control name
         private const string ProcessingMethodControl = "rbProcessingMethod";
@@ -183,7 +183,7 @@ namespace Welririx.Billing
         private const string PercentProgressControl = "lblPercentageProgress";
         private const string ElapsedTimeControl = "lblElapsedTimeSoFar";
         private const string CompletionTimeControl = "lblCompletiontime";
-        private const string TimeLeft_ControlId = "lblTimeLeft";
+        private const string TimeLeftControl = "lblTimeLeft";
 
         // Window size
         private const int WindowHeight = 720;
@@ -508,9 +508,9 @@ namespace Welririx.Billing
                             if (isLive)
                             {
                                 // The batch configuration's CommitNumber is passed to
-                                // SchedulePenalty as the run key, and it is also stored as the new
-                                // run's CommitNumber above.
-                                int penaltyRunKey = Converter.CastToInt(inputs["CommitNumber"]);
+                                // SchedulePenalty, and it is also stored as the new run's
+                                // CommitNumber above.
+                                int commitNumber = Converter.CastToInt(inputs["CommitNumber"]);
                                 penalty[DestinationPenaltyIndex].RunType = PenaltyRunType.Reverse;
                                 penalty[DestinationPenaltyIndex].Schedule.Server.ServerKey =
                                     Converter.CastToInt(inputs["ServerKey"]);
@@ -529,7 +529,7 @@ namespace Welririx.Billing
                                  res += penalty[SourcePenaltyIndex].Penaltys.Add(penalty[DestinationPenaltyIndex]);
                                 if (res.IsSuccess)
                                 {
-                                    res += penalty[DestinationPenaltyIndex].SchedulePenalty(penaltyRunKey);
+                                    res += penalty[DestinationPenaltyIndex].SchedulePenalty(commitNumber);
                                 }
                             }
                             else
@@ -771,10 +771,10 @@ namespace Welririx.Billing
 
             if (result != null)
             {
-                GridState row = (GridState)result;
+                GridState gridState = (GridState)result;
                 bool reviewOnly = false;
 
-                foreach (GridState.GridRow gridRow in row.SelectedRows)
+                foreach (GridState.GridRow gridRow in gridState.SelectedRows)
                 {
                     string severityLevel =
                         Converter.CastToString(gridRow.Cells[PenaltyInfoviewerApplet.SeverityLevelControl].Value);
@@ -807,7 +807,7 @@ namespace Welririx.Billing
         {
             Result res = Result.Success;
             bool isChecked = NullDefault.BoolDefault;
-            res += GetFormControlValue(PenaltyInfoviewerApplet.ReverseButtonControl, ref isChecked);
+            res += GetFormControlValue(PenaltyInfoviewerApplet.ReverseCheckBoxControl, ref isChecked);
             if (res.IsSuccess)
             {
                 bool isResumed = NullDefault.BoolDefault;
@@ -825,7 +825,7 @@ namespace Welririx.Billing
                         string[] controlNames;
                         controlNames = new[]
                             {
-                                PenaltyInfoviewerApplet.ReverseButtonControl
+                                PenaltyInfoviewerApplet.ReverseCheckBoxControl
                             };
                         res += EnablePenaltyRunActivityParameters(controlNames, false);
                     }
@@ -883,7 +883,7 @@ namespace Welririx.Billing
                 if (isAvailable && Penalty.Schedule.TaskStatus != BatchTaskStatus.Running
                     && Penalty.ReversalOfRun.PenaltyKey == 1)
                 {
-                    res += Page.AddCommand(new CmdSetControlAttribute(GetDecoratedName(ReverseButtonControl), "enabled", true));
+                    res += Page.AddCommand(new CmdSetControlAttribute(GetDecoratedName(ReverseCheckBoxControl), "enabled", true));
                 }
             }
             return res;
@@ -997,11 +997,11 @@ namespace Welririx.Billing
         {
             var res = Result.Success;
             pager = null;
-            IBillCollection Bills = NewComponent<IBillCollection>(CurrentUser);
+            IBillCollection bills = NewComponent<IBillCollection>(CurrentUser);
 
-            if (Bills != null)
+            if (bills != null)
             {
-                res += Bills.LoadPenaltyBills(penalties, ref pager);
+                res += bills.LoadPenaltyBills(penalties, ref pager);
             }
             else
             {
@@ -1053,7 +1053,7 @@ namespace Welririx.Billing
             p_bStateValue = result;
         }
 
-        private string GetFormatedTime(TimeSpan timeSpan)
+        private string GetFormattedTime(TimeSpan timeSpan)
         {
             //// to ensure date is formatted
             //// double to int conversion - if not specified as int
@@ -1169,10 +1169,10 @@ namespace Welririx.Billing
             Result res = Result.Success;
 
             // Grid controls
-            Grid goGrid = this.FindControl(gridName) as Grid;
-            if (goGrid != null)
+            Grid grid = this.FindControl(gridName) as Grid;
+            if (grid != null)
             {
-                res += goGrid.AddData(data);
+                res += grid.AddData(data);
             }
             else
             {
@@ -1230,7 +1230,7 @@ namespace Welririx.Billing
 
             bool isReverseRunChecked = NullDefault.BoolDefault;
 
-            res += GetFormControlValue(ReverseButtonControl, ref isReverseRunChecked);
+            res += GetFormControlValue(ReverseCheckBoxControl, ref isReverseRunChecked);
             if (res.IsSuccess)
             {
                 IPenalty penalty;
@@ -1312,7 +1312,7 @@ namespace Welririx.Billing
         {
             var res = Result.Success;
             bool isReverseRunChecked = NullDefault.BoolDefault;
-            res += GetFormControlValue(ReverseButtonControl, ref isReverseRunChecked);
+            res += GetFormControlValue(ReverseCheckBoxControl, ref isReverseRunChecked);
             bool wasGenerated = NullDefault.BoolDefault;
 
             if (res.IsSuccess)
@@ -1506,7 +1506,7 @@ namespace Welririx.Billing
                         string[] controlNames;
                         controlNames = new[]
                             {
-                                PenaltyInfoviewerApplet.ReverseButtonControl
+                                PenaltyInfoviewerApplet.ReverseCheckBoxControl
                             };
                         res += EnablePenaltyRunActivityParameters(controlNames, false);
                     }
@@ -1549,7 +1549,7 @@ namespace Welririx.Billing
                                       "Control Bill Type edit box is null in SetProgressControlId");
                 }
                 // The client-id prefix in front of the bill type box is saved as DecoratorId.
-                // SwapProgessControl later adds this prefix to the progress control's name. When
+                // SwapProgressControl later adds this prefix to the progress control's name. When
                 // the name sits at position 0 or is absent, nothing is saved and the prefix stays
                 // empty.
                 int i = ctrlBillType.ClientID.IndexOf(BillTypeControl);
@@ -1779,13 +1779,13 @@ namespace Welririx.Billing
 
             string[] controlNames = new[]
                 {
-                    ReverseButtonControl
+                    ReverseCheckBoxControl
                 };
             res += EnablePenaltyRunActivityParameters(controlNames, false);
 
             if (res.IsSuccess && !isResumeApplicable)
             {
-                res += SwapProgessControl();
+                res += SwapProgressControl();
             }
             return res;
         }
@@ -1794,7 +1794,7 @@ namespace Welririx.Billing
         /// swap progress control .
         /// </summary>
         /// <returns>Result of the method</returns>
-        private Result SwapProgessControl()
+        private Result SwapProgressControl()
         {
             Result res = Result.Success;
             string decoratorId = NullDefault.StringDefault;
@@ -1827,14 +1827,14 @@ namespace Welririx.Billing
         {
             // The run time is stop minus start in ticks. It is negative if the stop date is
             // earlier than the start date.
-            var startStopDiffenece = new TimeSpan(stopDate.Ticks - startDate.Ticks);
+            var startStopDifference = new TimeSpan(stopDate.Ticks - startDate.Ticks);
             long totalTimeInTicks = 0;
             // The new span is added to whatever TotalRunTime already holds. DisplayActivityStatus
             // calls ResetStateValue first, so each status render starts from zero. ResetStateValue
             // saves NullDefault.DoubleDefault, and GetLongStateValue reads it back through
             // Convert.ToInt64.
             GetLongStateValue(TotalRunTime, ref totalTimeInTicks);
-            totalTimeInTicks += startStopDiffenece.Ticks;
+            totalTimeInTicks += startStopDifference.Ticks;
             this.SaveStateValue(TotalRunTime, totalTimeInTicks);
         }
 
@@ -1859,7 +1859,7 @@ namespace Welririx.Billing
             GetLongStateValue(TotalRunTime, ref totalTimeInTicks);
 
             string totalTime = ServerApplication.Strings.LoadLocalString(TotalRunTimeTitle, this,
-                                                                         GetFormatedTime(
+                                                                         GetFormattedTime(
                                                                              new TimeSpan(totalTimeInTicks)),
                                                                          Converter.CastToString(
                                                                              penaltyRun.RunAverage));
@@ -1984,23 +1984,23 @@ namespace Welririx.Billing
                 // Progress is always total Penalty runs / number processed
                 if (res.IsSuccess)
                 {
-                    decimal remainder = 0;
+                    decimal percentComplete = 0;
                     // This repeats the outer NumberOfAccounts > 0 test, so the else branch that
                     // sets 100 is never reached from here.
                     if (penalty.NumberOfAccounts > 0)
                     {
                         // Percent complete is charged accounts over TotalNumberOfAccounts times
                         // 100, rounded up below. Example: 37 of 1,200 is 3.08, shown as "4 %".
-                        remainder = penalty.NumberOfAccounts/(decimal) penalty.TotalNumberOfAccounts*100;
+                        percentComplete = penalty.NumberOfAccounts/(decimal) penalty.TotalNumberOfAccounts*100;
                     }
                     else
                     {
                         if (penalty.NumberOfAccounts.Equals(NullDefault.IntDefault))
                         {
-                            remainder = 100;
+                            percentComplete = 100;
                         }
                     }
-                    res += SetControlValueContaining(PercentProgressControl, Math.Ceiling(remainder) + " %");
+                    res += SetControlValueContaining(PercentProgressControl, Math.Ceiling(percentComplete) + " %");
                 }
             }
             else
@@ -2043,7 +2043,7 @@ namespace Welririx.Billing
             }
 
             res += SetControlValueContaining(ElapsedTimeControl, elapsedTimeString);
-            res += SetControlValueContaining(TimeLeft_ControlId, timeLeftString);
+            res += SetControlValueContaining(TimeLeftControl, timeLeftString);
             return res;
         }
 
