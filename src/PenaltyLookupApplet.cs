@@ -149,8 +149,7 @@ namespace Welririx.Billing
 
             if (oRunNo != null)
             {
-                res = res +
-                CallChildApplet(PenaltyLookupApplet.m_PENALTYRUN_SEARCHApplet,
+                res += CallChildApplet(PenaltyLookupApplet.m_PENALTYRUN_SEARCHApplet,
                                 new EventDelegate(OnClosePenaltyRunPopup),
                                                 Converter.CastToInt(oRunNo));
             }
@@ -194,8 +193,7 @@ namespace Welririx.Billing
             {
                 String sRouteId = Converter.CastToString(oRoute);
 
-                res = res +
-                CallChildApplet(PenaltyLookupApplet.m_ROUTE_SEARCHApplet,
+                res += CallChildApplet(PenaltyLookupApplet.m_ROUTE_SEARCHApplet,
                                 new EventDelegate(OnCloseRoutePopup),
                                                sRouteId, NullDefault.StringDefault);
             }
@@ -299,24 +297,24 @@ namespace Welririx.Billing
 
                      if (oGrid != null)
                      {
-                         GridColumn oColumn = new GridColumn();
+                         GridColumn oRouteColumn = new GridColumn();
 
-                         oColumn.Bind = "Penalty.Route.RouteId";
-                         oColumn.Moniker = "Welririx.Billing.Penalty";
-                         oColumn.Width = new System.Web.UI.WebControls.Unit(60);
-                         oColumn.ID = "gcRoute";
-                         oColumn.DisplayName = "Route";
-                         GridColumn oColumn1 = new GridColumn();
+                         oRouteColumn.Bind = "Penalty.Route.RouteId";
+                         oRouteColumn.Moniker = "Welririx.Billing.Penalty";
+                         oRouteColumn.Width = new System.Web.UI.WebControls.Unit(60);
+                         oRouteColumn.ID = "gcRoute";
+                         oRouteColumn.DisplayName = "Route";
+                         GridColumn oCycleColumn = new GridColumn();
 
-                         oColumn1.Bind = "Penalty.BillingCycle.Code";
-                         oColumn1.Moniker = "Welririx.Billing.Penalty";
-                         oColumn1.Width = new System.Web.UI.WebControls.Unit(76);
-                         oColumn1.ID = "gcCycle";
-                         oColumn1.DisplayName = "Billing Cycle";
+                         oCycleColumn.Bind = "Penalty.BillingCycle.Code";
+                         oCycleColumn.Moniker = "Welririx.Billing.Penalty";
+                         oCycleColumn.Width = new System.Web.UI.WebControls.Unit(76);
+                         oCycleColumn.ID = "gcCycle";
+                         oCycleColumn.DisplayName = "Billing Cycle";
                          // Cycle is inserted at 4 before route at 5, so route ends up right after
                          // cycle; the grid needs at least four columns first.
-                         oGrid.Columns.InsertAt(4, oColumn1);
-                         oGrid.Columns.InsertAt(5, oColumn);
+                         oGrid.Columns.InsertAt(4, oCycleColumn);
+                         oGrid.Columns.InsertAt(5, oRouteColumn);
                      }
                  }
                     
@@ -331,12 +329,12 @@ namespace Welririx.Billing
         {
             Result res = Result.Success;
 
-            NavigationBar oNav_Bar = this.FindControl(m_DEFAULT_NAVIGATION_BAR) as NavigationBar;
-            if (oNav_Bar != null)
+            NavigationBar oNavBar = this.FindControl(m_DEFAULT_NAVIGATION_BAR) as NavigationBar;
+            if (oNavBar != null)
             {
                 // Every control in the nav bar is cast to Button, so any other control type there
                 // throws.
-                foreach (Button button in oNav_Bar.Controls)
+                foreach (Button button in oNavBar.Controls)
                 {
                     // Select and print are hidden; the search button is made to validate page
                     // controls before searching.

@@ -35,22 +35,22 @@ namespace Welririx.Billing
             // argument throws on Length.
             if (p_Cycle.Length > 0 || p_RouteId.Length > 0)
             {
-                DBOperativeCollection dboColleciton = new DBOperativeCollection();
+                DBOperativeCollection dboCollection = new DBOperativeCollection();
                 if (p_RouteId.Length > 0)
                 {
                     // Like comparisons let a partial route id or cycle code match several routes.
-                    dboColleciton.Add(new IDOperativeByCommonID("MeterManagement.Water", "Route.RouteId", ComparisonOperator.Like, p_RouteId));
+                    dboCollection.Add(new IDOperativeByCommonID("MeterManagement.Water", "Route.RouteId", ComparisonOperator.Like, p_RouteId));
                 }
                 if (p_Cycle.Length > 0)
                 {
-                    dboColleciton.Add(new IDOperativeByCommonID("MeterManagement.Water", "Route.ReadingCycle.Code", ComparisonOperator.Like, p_Cycle));
+                    dboCollection.Add(new IDOperativeByCommonID("MeterManagement.Water", "Route.ReadingCycle.Code", ComparisonOperator.Like, p_Cycle));
                 }
                 // The two true flags run the search at once with the given filters, so results
                 // appear when the popup opens.
                 res += base.InitView(true
                                     , true
                                     , this.PageUrl
-                                    , dboColleciton
+                                    , dboCollection
                  );
             }
             else
