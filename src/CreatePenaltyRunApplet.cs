@@ -327,17 +327,17 @@ namespace Welririx.Billing
 
       if (p_BillType != null && p_BillType.Length > 0)
       {
-        GridState p_gridbilltype = p_BillType[0] as Welririx.UI.Web.Controls.GridState;
+        GridState l_BillTypeGrid = p_BillType[0] as Welririx.UI.Web.Controls.GridState;
 
-        // p_gridbilltype is dereferenced without a null check, so the first argument is expected
+        // l_BillTypeGrid is dereferenced without a null check, so the first argument is expected
         // to be a GridState. Only the first selected row is used.
-        if (p_gridbilltype.SelectedRows.Count > 0)
+        if (l_BillTypeGrid.SelectedRows.Count > 0)
         {
           IPenalty l_Penalty = CompList.GetByID(m_PENALTY) as IPenalty;
           if (l_Penalty != null)
           {
-            l_Penalty.BillType.BillType = Welririx.Core.Converter.CastToString(p_gridbilltype.SelectedRows[0].Cells.GetByInternalColumnID("BillType").Value);
-            l_Penalty.BillType.BillTypeKey = Welririx.Core.Converter.CastToInt(p_gridbilltype.SelectedRows[0].Cells.GetByInternalColumnID("BillTypeKey").Value);
+            l_Penalty.BillType.BillType = Welririx.Core.Converter.CastToString(l_BillTypeGrid.SelectedRows[0].Cells.GetByInternalColumnID("BillType").Value);
+            l_Penalty.BillType.BillTypeKey = Welririx.Core.Converter.CastToInt(l_BillTypeGrid.SelectedRows[0].Cells.GetByInternalColumnID("BillTypeKey").Value);
             // After a bill type is picked, focus moves on to the cycle field.
             l_Result += base.Page.AddCommand( new CmdSetFocus(m_CYCLE_ControlId));
           }
@@ -390,7 +390,7 @@ namespace Welririx.Billing
     public Welririx.Core.Result OnClickBillTypePopup()
     {
       Welririx.Core.Result l_Result = Welririx.Core.Result.Success;
-      string l_PopupCondition = NullDefault.StringDefault;;
+      string l_PopupCondition = NullDefault.StringDefault;
       
       // The text already typed in the bill type box is passed to the popup as its filter
       // condition.
@@ -780,19 +780,19 @@ namespace Welririx.Billing
 
               if (l_Result.IsSuccess)
               {
-                DateTime RunDate = NullDefault.DateTimeDefault;
+                DateTime l_RunDate = NullDefault.DateTimeDefault;
                 // For "Run Now", SetToRunNow has put the current time on the schedule but not into
                 // this control, so RunDate takes the schedule's time, not what the start date box holds.
-                l_Result += GetFormControlValue(_STARTDATETIME_ControlId, ref RunDate);
+                l_Result += GetFormControlValue(_STARTDATETIME_ControlId, ref l_RunDate);
                 if (int.Parse(GetControlValue(GetDecoratedName(_PROCESSMETHOD_ControlID)).ToString()) == 0)
-                  RunDate = penalty.Schedule.TimeSchedule.StartingDate;
+                  l_RunDate = penalty.Schedule.TimeSchedule.StartingDate;
 
                 penalty.CommitNumber = Converter.CastToInt(l_hshBillingBatchManagerConfigInfo["CommitNumber"]);
                 
                 penalty.InitiatedBy.EmployeeID = CurrentUser.Employee.EmployeeID;
                 penalty.InitiatedDateTime = DateTime.Now;
                 penalty.RunAverage = 0;
-                penalty.RunDate = RunDate;
+                penalty.RunDate = l_RunDate;
                 penalty.RunType = PenaltyRunType.Productive;
                 penalty.StartDateTime = DateTime.Now;
                 penalty.Schedule.Server.ServerKey = Converter.CastToInt(l_hshBillingBatchManagerConfigInfo["ServerKey"]);
@@ -1071,11 +1071,11 @@ namespace Welririx.Billing
     }
     private void CalculateTimeLeft(IPenalty penalty)
     {
-      decimal NumberOfAccount = penalty.TotalNumberOfAccounts;
+      decimal totalAccounts = penalty.TotalNumberOfAccounts;
       // Exceptions are added to the processed count so that failed accounts do not keep the
       // time-left estimate from ever reaching zero.
       decimal processedAccounts = penalty.NumberOfAccounts + penalty.NumberOfExceptions;
-      decimal accountsLeft = NumberOfAccount - processedAccounts;
+      decimal accountsLeft = totalAccounts - processedAccounts;
 
       TimeSpan runTime = System.DateTime.Now - penalty.StartDateTime;
 

@@ -52,7 +52,7 @@ namespace Welririx.Billing
         private const string m_BILLTYPEMoniker = "Welririx.Billing.BillType";
         #endregion
 
-        #region neededMemberFuncs
+        #region Constants
         /// <summary>
         /// Section name handed to GetBillingBatchManagerConfigInfo to read server-side defaults
         /// such as CommitNumber.
@@ -106,7 +106,7 @@ namespace Welririx.Billing
 
 				// Serializes the saved condition to XML for the scheduler. Returns an empty string
 				// when no condition is in state, without raising the lookup error.
-				XmlSerializer xsl = new XmlSerializer(typeof(PenaltyTaskCondition));
+				XmlSerializer serializer = new XmlSerializer(typeof(PenaltyTaskCondition));
 				StringBuilder sb = new StringBuilder();
 				StringWriter  sw = new StringWriter(sb);
 			        
@@ -115,13 +115,13 @@ namespace Welririx.Billing
 				returnResult = GetPenaltyRunStateValue(m_SVPENALTYRUNTASKCONDITION, out m_PenaltyRunConfig);
 			    if((returnResult.IsSuccess) && (m_PenaltyRunConfig != null))
 				{    
-					xsl.Serialize(sw, m_PenaltyRunConfig);
+					serializer.Serialize(sw, m_PenaltyRunConfig);
 				}
 				return sb.ToString();
 			}
 			set
 			{
-				XmlSerializer xsl = new XmlSerializer(typeof(PenaltyTaskCondition));
+				XmlSerializer serializer = new XmlSerializer(typeof(PenaltyTaskCondition));
 				StringReader sr = null;
 
 				// An empty string leaves the current m_PenaltyRunConfig untouched, yet it is still
@@ -134,7 +134,7 @@ namespace Welririx.Billing
 					XmlReaderSettings settings = new XmlReaderSettings();
 					settings.DtdProcessing = DtdProcessing.Prohibit;
 					settings.XmlResolver = null;
-					m_PenaltyRunConfig = (PenaltyTaskCondition)xsl.Deserialize(XmlReader.Create(sr, settings));
+					m_PenaltyRunConfig = (PenaltyTaskCondition)serializer.Deserialize(XmlReader.Create(sr, settings));
 				}
 				SaveStateValue(m_SVPENALTYRUNTASKCONDITION, m_PenaltyRunConfig);
 			}
@@ -440,7 +440,7 @@ namespace Welririx.Billing
                 string sControlValue = NullDefault.StringDefault;
                 // sControlValue and iControlValue are reused for every field, so each value must
                 // be stored in the condition before the next read overwrites it.
-                int iControlValue = NullDefault.IntDefault; ;
+                int iControlValue = NullDefault.IntDefault;
 
                 returnResult += GetFormControlValue(m_BILLTYPEEditBox, ref sControlValue);
 

@@ -29,13 +29,13 @@ namespace Welririx.Billing
 		//
 		// Page
 		//
-		private const string _OneOffPenaltyPopupPage = "PenaltyRunWaivePenalty.aspx";
+		private const string _WaivePenaltyPopupPage = "PenaltyRunWaivePenalty.aspx";
 
 		protected override string PageUrl
 		{
 			get
 			{
-				return base.PagePath + "/" + _OneOffPenaltyPopupPage;
+				return base.PagePath + "/" + _WaivePenaltyPopupPage;
 			}
 		}
 
@@ -565,7 +565,7 @@ namespace Welririx.Billing
 			{
 				#region Collect Values
 				object waiveEntityType = GetStateValue(_SVWaiveMode);
-				object DeriveKey = GetStateValue(_SVKEY);
+				object lineItemKeys = GetStateValue(_SVKEY);
 				#endregion
 
 				switch ((WaiveMode)waiveEntityType)
@@ -592,11 +592,11 @@ namespace Welririx.Billing
 					case WaiveMode.LineItems:
 						// Every selected line item gets its own penalty line record, tied to the
 						// penalty key set before this call.
-						for (int i = 0; i < ((ArrayList)DeriveKey).Count; i++)
+						for (int i = 0; i < ((ArrayList)lineItemKeys).Count; i++)
 						{
 							IPenaltyLineItems _penaltyLine = ServerApplication.NewComponent<IPenaltyLineItems>(base.CurrentUser.UserInfo);
 							_penaltyLine.PenaltyRun.PenaltyKey = _penalty.PenaltyKey;
-							_penaltyLine.LineItem.LineItemKey = Converter.CastToLong(((ArrayList)DeriveKey)[i]);
+							_penaltyLine.LineItem.LineItemKey = Converter.CastToLong(((ArrayList)lineItemKeys)[i]);
 							res += _penaltyLine.AddLastPenaltyKeyByLineItem();
 							if (res.IsSuccess)
 							{
