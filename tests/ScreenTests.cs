@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Welririx.Billing.Tests
 {
-	/// <summary>Each job through its screens on the started site, checked on the page and in the database.</summary>
+	/// <summary>Each task of the module through its screens on the started site, checked on the page and in the database.</summary>
 	public class ScreenTests : IClassFixture<SiteFixture>
 	{
 		private readonly SiteFixture m_Site;
